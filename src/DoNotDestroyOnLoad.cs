@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class DoNotDestroyOnLoad : MonoBehaviour
+{
+    // Use this for initialization
+    private void Start()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}

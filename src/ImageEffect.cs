@@ -1,0 +1,12 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class ImageEffect : MonoBehaviour
+{
+	public Material material;
+	
+	private void OnRenderImage(RenderTexture source, RenderTexture destination)
+	{
+		Graphics.Blit(source, destination, material);
+	}
+}

@@ -1,0 +1,50 @@
+using UnityEngine;
+
+/// <summary>
+/// Goal pickup: when the player touches it the game is won, the player is deactivated and the
+/// pickup effects are spawned.
+/// </summary>
+public class Star : MonoBehaviour
+{
+    public AudioClip sound;
+    public GameObject[] spawnOnPickUp;
+    
+    private AudioSource source;
+
+    private void Start()
+    {
+        // Audio
+        source = GetComponent<AudioSource>();
+        if (source != null)
+        {
+            source.playOnAwake = false;
+            source.loop = false;
+            // Scales the clip volume by the global multiplier once, when the object starts.
+            source.volume *= GameControllerSingletone.VolumeMultiplier;
+        }
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        Characters.Controllers.PlayerController player = other.GetComponent(typeof(Characters.Controllers.PlayerController)) as Characters.Controllers.PlayerController;
+
+        if(player != null)
+        {
+            player.WinTheGame();
+            player.Active = false;
+
+            for (int i = 0; i < spawnOnPickUp.Length; i++)
+                Instantiate(spawnOnPickUp[i], transform.position, Quaternion.identity);
+
+            // Destroy happens at the end of the frame, so the sound below still starts, although
+            // it stops when the object is removed.
+            Destroy(gameObject);
+
+            if (source != null && sound != null)
+            {
+                source.clip = sound;
+                source.Play();
+            }
+        }
+    }
+}
