@@ -65,7 +65,7 @@ public class CharacterSelectionController : MonoBehaviour {
 
 	int _currentCharacterId;
 	/// <summary>
-	/// Always within 0 to count-1, except the -1 stored when a name is not found.
+	/// Always within 0 to count-1.
 	/// </summary>
 	int currentCharacterId
 	{
@@ -388,15 +388,15 @@ public class CharacterSelectionController : MonoBehaviour {
 			return;
 		}
 		
-		// Setter wraps -1 to count-1, so the check below never catches a missing name when at
-		// least one character exists.
-		currentCharacterId = gameController.GetCharacterId(name);
+		// The id is checked before it is stored, as the setter would wrap -1 to count-1.
+		int characterId = gameController.GetCharacterId(name);
 
-		if(currentCharacterId < 0)
+		if(characterId < 0)
 		{
 			Debug.LogError("Character with name '" + name + "' was not found");
 			return;
 		}
+		currentCharacterId = characterId;
 		
 		// after switching the characters visuals of characters in the middle of the layout and on the edgest are different
 		prevCharacter.SetCharacterVisuals(prevCharacterInfo);

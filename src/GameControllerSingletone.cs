@@ -217,6 +217,7 @@ public class GameControllerSingletone : MonoBehaviour
 
     public void AddCharacterToList(CharacterInfo value)
     {
+        charactersAvailableForPurchaise.Add(value);
     }
 
     public void StartGame()

@@ -134,15 +134,23 @@ public class GameLoopGenerator : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        WorldId = PlayerPrefs.GetInt(PlayerPrefs_WorldId, 0);
+        OutOfPlayAreaPooledObjectRecycler.playAreaBounds = new Bounds(
+            0.5f * (playAreaAnchor1.position + playAreaAnchor2.position),
+            new Vector3(Mathf.Abs(playAreaAnchor1.position.x - playAreaAnchor2.position.x),
+                        Mathf.Abs(playAreaAnchor1.position.y - playAreaAnchor2.position.y),
+                        Mathf.Abs(playAreaAnchor1.position.z - playAreaAnchor2.position.z)));
+
+        int savedWorldId = PlayerPrefs.GetInt(PlayerPrefs_WorldId, 0);
         // A saved world or level index may no longer exist in the container, so it falls back to 0
-        // and the saved value is overwritten.
-        if (gameLoopContainer.worlds.Length <= WorldId)
+        // and the saved value is overwritten. The check comes first, as the WorldId setter indexes
+        // the worlds.
+        if (gameLoopContainer.worlds.Length <= savedWorldId)
         {
-            WorldId = 0;
+            savedWorldId = 0;
             PlayerPrefs.SetInt(PlayerPrefs_WorldId, 0);
             PlayerPrefs.Save();
         }
+        WorldId = savedWorldId;
         gameLoopId = PlayerPrefs.GetInt(PlayerPrefs_GameLoopId, 0);
         if (gameLoopContainer.worlds[WorldId].gameStages.Length <= gameLoopId)
         {
@@ -303,7 +311,7 @@ public class GameLoopGenerator : MonoBehaviour
             // goes past the last entry.
             ObstacleMovementSpeedController.Speed += currentGameLoop.speedStages[currentSpeedStage].speedIncrement;
             if (currentSpeedStage < currentGameLoop.speedStages.Length - 1
-                && ObstacleMovementSpeedController.Speed >= currentGameLoop.speedStages[currentSpeedStage].startSpeed)
+                && ObstacleMovementSpeedController.Speed >= currentGameLoop.speedStages[currentSpeedStage + 1].startSpeed)
             {
                 currentSpeedStage++;
             }

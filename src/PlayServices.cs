@@ -50,6 +50,7 @@ public class PlayServices : MonoBehaviour
     [Space(10)]
     public int coinsForFacebookAmount = 200;
     private string _imgurClientId = "000000000000000";
+    public string imageUploadURL = "https://api.imgur.com/3/image.xml";
     private string _shareContentLink = "https://play.google.com/store/apps/details?id=com.BelviVio.Fruits";
     private string _shareContentTitle = "LOOK AT MY SCORE";
     private string _shareContentDescription = "I've got new high score at \"Fruit Runner\"! How far you can get in this crazy runner?!";
@@ -259,10 +260,14 @@ public class PlayServices : MonoBehaviour
         {
           
             Debug.Log("Authenticated successfully");
+            if (PlayerProgressController.IsInitialized())
+                PlayerProgressController.Instance.OnPlayServicesSuccess();
         }
         else
         {
             Debug.LogError("Failed to authenticate");
+            if (PlayerProgressController.IsInitialized())
+                PlayerProgressController.Instance.OnPlayServicesError();
         }
     }
 
@@ -575,7 +580,7 @@ public class PlayServices : MonoBehaviour
         WWWForm wwwForm = new WWWForm();
         wwwForm.AddBinaryData("image", screenshot, "screenshot.png");
 
-        UnityWebRequest www = UnityWebRequest.Post("https://api.imgur.com/3/image.xml", wwwForm);
+        UnityWebRequest www = UnityWebRequest.Post(imageUploadURL, wwwForm);
         www.SetRequestHeader("AUTHORIZATION", "Client-ID " + _imgurClientId);
         yield return www.Send();
 

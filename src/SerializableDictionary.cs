@@ -108,3 +108,44 @@ public static class SerializableDictionary
     /// </remarks>
     public class Storage<T> { public T data; }
 }
+
+/// <summary>
+/// A dictionary whose values are serialized as they are.
+/// </summary>
+public class SerializableDictionary<TKey, TValue> : SerializableDictionaryBase<TKey, TValue, TValue>
+{
+    public SerializableDictionary() { }
+    public SerializableDictionary(IDictionary<TKey, TValue> dict) : base(dict) { }
+
+    protected override TValue GetValue(TValue[] storage, int i)
+    {
+        return storage[i];
+    }
+
+    protected override void SetValue(TValue[] storage, int i, TValue value)
+    {
+        storage[i] = value;
+    }
+}
+
+/// <summary>
+/// A dictionary whose values are wrapped in a SerializableDictionary.Storage, for values such as
+/// arrays that Unity cannot serialize directly.
+/// </summary>
+public class SerializableDictionary<TKey, TValue, TValueStorage> : SerializableDictionaryBase<TKey, TValue, TValueStorage>
+    where TValueStorage : SerializableDictionary.Storage<TValue>, new()
+{
+    public SerializableDictionary() { }
+    public SerializableDictionary(IDictionary<TKey, TValue> dict) : base(dict) { }
+
+    protected override TValue GetValue(TValueStorage[] storage, int i)
+    {
+        return storage[i].data;
+    }
+
+    protected override void SetValue(TValueStorage[] storage, int i, TValue value)
+    {
+        storage[i] = new TValueStorage();
+        storage[i].data = value;
+    }
+}

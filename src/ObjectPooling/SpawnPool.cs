@@ -33,7 +33,7 @@ namespace ObjectPooling
             return Pool(Vector3.zero, Quaternion.identity, null);
         }
 
-        public PooledObject Pool(Vector3 position, Quaternion rotation, Transform parent)
+        public PooledObject Pool(Vector3 position, Quaternion rotation, Transform parent = null)
         {
             PooledObject instance = null;
 

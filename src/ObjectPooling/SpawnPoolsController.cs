@@ -117,7 +117,7 @@ namespace ObjectPooling
         {
             return SpawnPooledObject(o, Vector3.zero, Quaternion.identity, null);
         }
-        public PooledObject SpawnPooledObject(GameObject o, Vector3 position, Quaternion rotation, Transform parent)
+        public PooledObject SpawnPooledObject(GameObject o, Vector3 position, Quaternion rotation, Transform parent = null)
         {
             PooledObject pooledObject = o.GetComponent<PooledObject>();
 

@@ -1,0 +1,12 @@
+// Registers the example host's scene builders under the names the scripts load.
+using UnityEngine;
+
+public static class Scenes
+{
+    public static void Register()
+    {
+        EngineHost.RegisterScene(MainMenuScene.SceneName, MainMenuScene.Build);
+        // Uncomment once example/CharacterSelectionScene.cs exists:
+        EngineHost.RegisterScene("CharacterSelection", CharacterSelectionScene.Build);
+    }
+}
