@@ -261,10 +261,10 @@ public static class CharacterSelectionScene
     /// <summary>
     /// The select screen: the middle buttons (select, buy with coins, locked, buy with real money; the
     /// controller shows the ones that fit the middle character; select and both buy buttons call
-    /// OnSelectButtonPressed, which picks the action from the character's ownership and currency), arrows that slide the conveyor, back
-    /// to the main menu, the random-character offer, coins for Facebook or a video, restore purchases
-    /// and the info panel. The total coins sit outside it (also shown in the coin shop); pressing them
-    /// opens or closes the shop.
+    /// OnSelectButtonPressed, which picks the action from the character's ownership and currency),
+    /// arrows that slide the conveyor, back to the main menu, the random-character offer, coins for
+    /// Facebook or a video, restore purchases and the info panel. The total coins sit outside it (also
+    /// shown in the coin shop); pressing them opens or closes the shop.
     /// </summary>
     private static void BuildSelectScreen(Transform ui)
     {
@@ -281,7 +281,10 @@ public static class CharacterSelectionScene
         Button select = AddButton("Select", middle, "SELECT", Controller.OnSelectButtonPressed);
         Controller.selectCharacterButton = select.gameObject;
 
+        // The controller shows the buy buttons that fit the middle character (none if the saved
+        // character is unknown).
         Button buy = AddButton("BuyCharacter", middle, "", Controller.OnSelectButtonPressed);
+        buy.gameObject.SetActive(false);
         Controller.buyCharacterButton = buy.gameObject;
         Controller.buyCharacterButtonText = Caption(buy);
 
@@ -291,6 +294,7 @@ public static class CharacterSelectionScene
         Controller.lockCharacterButton = locked.gameObject;
 
         Button buyRealMoney = AddButton("BuyCharacterRealMoney", middle, "", Controller.OnSelectButtonPressed);
+        buyRealMoney.gameObject.SetActive(false);
         Controller.buyCharacterRealMoneyButton = buyRealMoney.gameObject;
         Controller.buyCharacterRealMoneyButtonText = Caption(buyRealMoney);
 

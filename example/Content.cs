@@ -2,9 +2,10 @@
 // assets: characters (CharacterInfo), the GameLoopContainer with its worlds and levels, the pooled
 // prefabs (obstacle, coin, trampoline, star, shelves), product meshes, quests and tutorial steps.
 //
-// Assets persist across scene loads in Unity, so the content is made once and kept. It is made anew
-// when it is first asked for, when its assets were destroyed (EngineHost.Reset), or when a new game
-// session starts (GameControllerSingletone.qbInit is still false: nothing has used the quests yet).
+// Assets persist across scene loads in Unity, so the content is made once and kept (quest progress
+// held in the BasicQuest assets survives a scene reload, as in Unity). It is made anew when it is
+// first asked for and after its assets were destroyed (EngineHost.Reset destroys the prefabs), or
+// after Invalidate.
 using System.Collections.Generic;
 using Damage;
 using ObjectPooling;
@@ -15,11 +16,11 @@ public class Content
     private static Content cached;
 
     /// <summary>
-    /// The content for the scene being built (see the file comment for when it is made anew).
+    /// The kept content (see the file comment for when it is made anew).
     /// </summary>
     public static Content Get()
     {
-        if (cached == null || !cached.IsAlive() || !GameControllerSingletone.qbInit)
+        if (cached == null || !cached.IsAlive())
         {
             cached = new Content();
         }
@@ -413,10 +414,10 @@ public class Content
         PatternGroup jumpGroup = MakeGroup("Jumps", false, jump, coinsZigzag);
         PatternGroup goalGroup = MakeGroup("Goal", true, goal);
 
-        Stage warmup = MakeStage("Warmup", 1, 2, coinsGroup);
-        Stage obstacles = MakeStage("Obstacles", 2, 3, obstaclesGroup);
+        Stage warmup = MakeStage("Warmup", 2, 3, coinsGroup);
+        Stage obstacles = MakeStage("Obstacles", 2, 4, obstaclesGroup);
         Stage jumps = MakeStage("Jumps", 1, 2, jumpGroup);
-        Stage mixed = MakeStage("Mixed", 2, 3, obstaclesGroup, jumpGroup);
+        Stage mixed = MakeStage("Mixed", 2, 4, obstaclesGroup, jumpGroup);
         Stage finish = MakeStage("Finish", 1, 1, goalGroup);
 
         Stages = new Stage[] { warmup, obstacles, jumps, mixed, finish };

@@ -57,6 +57,8 @@ public static class MainMenuScene
     public static Text StageName { get; private set; }
     public static Countdown Countdown { get; private set; }
 
+    public static GameObject CreditsMenu { get; private set; }
+    public static GameObject PauseMenu { get; private set; }
     public static GameOverScreen GameOver { get; private set; }
     public static WinScreen Win { get; private set; }
 
@@ -283,8 +285,9 @@ public static class MainMenuScene
     {
         GameObject go = Placeholders.Make("Floor", null, new Vector3(0f, 0f, 60f));
         go.layer = Placeholders.GroundLayer;
-        // The top face is at y 0.
-        Placeholders.AddBox(go, new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 400f), false);
+        // A solid block whose top face is at y 0, deep enough that a fast fall (a trampoline jump's
+        // gravity stays on) can't pass through it in one physics step.
+        Placeholders.AddBox(go, new Vector3(0f, -50f, 0f), new Vector3(40f, 100f, 400f), false);
         MeshRenderer renderer = Placeholders.AddMesh(go, Content.CubeMesh, Content.GameLoops.worlds[0].floorMaterial);
         Floor floor = go.AddComponent<Floor>();
         floor.meshRenderer = renderer;
@@ -572,9 +575,9 @@ public static class MainMenuScene
 
     private static void BuildCreditsMenu(Transform ui)
     {
-        GameObject menu = Placeholders.Make("CreditsMenu", ui);
-        Placeholders.MakeText("CreditsText", menu.transform, "CREDITS");
-        AddButton("CreditsBack", menu.transform, "BACK", () => UI.GoBack());
+        CreditsMenu = Placeholders.Make("CreditsMenu", ui);
+        Placeholders.MakeText("CreditsText", CreditsMenu.transform, "CREDITS");
+        AddButton("CreditsBack", CreditsMenu.transform, "BACK", () => UI.GoBack());
     }
 
     /// <summary>
@@ -668,15 +671,12 @@ public static class MainMenuScene
         controller.winRestartMenu = Win.gameObject;
         controller.settingsMenu = Settings.gameObject;
         controller.levelSelectMenu = LevelSelect.gameObject;
-        controller.pauseMenu = Placeholders.Make("PauseMenu", ui);
-        controller.pauseMenu.SetActive(false);
-        controller.creditsMenu = FindMenu(ui, "CreditsMenu");
+        // Not one of UIController's switched menus; nothing opens it.
+        PauseMenu = Placeholders.Make("PauseMenu", ui);
+        PauseMenu.SetActive(false);
+        controller.pauseMenu = PauseMenu;
+        controller.creditsMenu = CreditsMenu;
         controller.questsMenu = QuestBoard.gameObject;
         return controller;
-    }
-
-    private static GameObject FindMenu(Transform ui, string name)
-    {
-        return Placeholders.FindDeep(ui, name).gameObject;
     }
 }

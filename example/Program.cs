@@ -13,10 +13,9 @@ public static class Program
     const float MaxGameTime = 120f;
 
     /// <summary>
-    /// The finger's plan: at these seconds after Play, drag this many lanes (negative: left).
+    /// How far ahead of the player the finger's owner looks for obstacles and coins, in metres.
     /// </summary>
-    static readonly float[] DragTimes = { 1.5f, 3.5f, 6f, 8.5f, 11f, 14f };
-    static readonly int[] DragLanes = { 1, -2, 1, -1, 2, -1 };
+    const float LookAhead = 16f;
 
     public static int Main(string[] args)
     {
@@ -47,15 +46,19 @@ public static class Program
 
         float playStart = Time.time;
         float nextPrint = playStart + 1f;
-        int nextDrag = 0;
+        float lastDrag = playStart;
         Queue<Touch[]> finger = new Queue<Touch[]>();
         string result = "time up";
         while (Time.time - playStart < MaxGameTime)
         {
-            if (finger.Count == 0 && nextDrag < DragTimes.Length && Time.time - playStart >= DragTimes[nextDrag])
+            if (finger.Count == 0)
             {
-                PlanDrag(finger, DragLanes[nextDrag]);
-                nextDrag++;
+                int lanes = ChooseDrag(Time.time - lastDrag > 1f);
+                if (lanes != 0)
+                {
+                    PlanDrag(finger, lanes);
+                    lastDrag = Time.time;
+                }
             }
             if (finger.Count > 0)
             {
@@ -116,6 +119,109 @@ public static class Program
         {
             EngineHost.Frame(FrameTime);
         }
+    }
+
+    /// <summary>
+    /// What a player looking down the lanes would do: leave a lane with an obstacle coming for the
+    /// nearest free one, or (when `wander`) step to a neighbouring free lane with more coins ahead.
+    /// Returns the lanes to drag (negative: left), 0 to stay.
+    /// </summary>
+    static int ChooseDrag(bool wander)
+    {
+        Characters.Controllers.PlayerController player = MainMenuScene.PlayerController;
+        if (player == null || !player.isActiveAndEnabled || !player.Active)
+        {
+            return 0;
+        }
+        Vector3 p = player.transform.position;
+        int current = NearestLane(p.x);
+        int count = MainMenuScene.LaneX.Length;
+
+        if (Blocked(current, p.z, LookAhead))
+        {
+            for (int distance = 1; distance < count; distance++)
+            {
+                foreach (int lane in new int[] { current - distance, current + distance })
+                {
+                    if (lane >= 0 && lane < count && PathFree(current, lane, p.z) && !Blocked(lane, p.z, LookAhead))
+                    {
+                        return lane - current;
+                    }
+                }
+            }
+            return 0;
+        }
+
+        if (wander)
+        {
+            int best = current;
+            int bestCoins = CoinsAhead(current, p.z);
+            foreach (int lane in new int[] { current - 1, current + 1 })
+            {
+                if (lane >= 0 && lane < count && !Blocked(lane, p.z, LookAhead))
+                {
+                    int coins = CoinsAhead(lane, p.z);
+                    if (coins > bestCoins)
+                    {
+                        best = lane;
+                        bestCoins = coins;
+                    }
+                }
+            }
+            return best - current;
+        }
+        return 0;
+    }
+
+    static int NearestLane(float x)
+    {
+        int nearest = 0;
+        for (int i = 1; i < MainMenuScene.LaneX.Length; i++)
+        {
+            if (Mathf.Abs(MainMenuScene.LaneX[i] - x) < Mathf.Abs(MainMenuScene.LaneX[nearest] - x))
+            {
+                nearest = i;
+            }
+        }
+        return nearest;
+    }
+
+    static bool Blocked(int lane, float z, float distance)
+    {
+        Vector3 center = new Vector3(MainMenuScene.LaneX[lane], 1f, z + 0.5f * distance);
+        Vector3 half = new Vector3(1.4f, 0.9f, 0.5f * distance);
+        return Physics.OverlapBox(center, half, Quaternion.identity, 1 << Placeholders.ObstacleLayer).Length > 0;
+    }
+
+    /// <summary>
+    /// The lanes crossed on the way (not the target) are free just ahead.
+    /// </summary>
+    static bool PathFree(int from, int to, float z)
+    {
+        int step = to > from ? 1 : -1;
+        for (int lane = from + step; lane != to; lane += step)
+        {
+            if (Blocked(lane, z, 5f))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    static int CoinsAhead(int lane, float z)
+    {
+        Vector3 center = new Vector3(MainMenuScene.LaneX[lane], 1f, z + 0.5f * LookAhead);
+        Vector3 half = new Vector3(0.6f, 0.6f, 0.5f * LookAhead);
+        int coins = 0;
+        foreach (Collider collider in Physics.OverlapBox(center, half, Quaternion.identity, ~0))
+        {
+            if (collider.GetComponent<Pickup>() != null)
+            {
+                coins++;
+            }
+        }
+        return coins;
     }
 
     /// <summary>

@@ -6,7 +6,6 @@ public static class Scenes
     public static void Register()
     {
         EngineHost.RegisterScene(MainMenuScene.SceneName, MainMenuScene.Build);
-        // Uncomment once example/CharacterSelectionScene.cs exists:
         EngineHost.RegisterScene("CharacterSelection", CharacterSelectionScene.Build);
     }
 }

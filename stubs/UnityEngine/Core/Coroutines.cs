@@ -40,11 +40,10 @@ namespace UnityEngine
     // An operation that finishes later; a coroutine yielding it resumes (checked each frame) once isDone.
     public class AsyncOperation : YieldInstruction
     {
-        internal bool m_IsDone;
-
+        // Finished operations (e.g. a web request's) override this.
         public virtual bool isDone
         {
-            get { return m_IsDone; }
+            get { return false; }
         }
     }
 
