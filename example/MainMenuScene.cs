@@ -16,6 +16,20 @@ public static class MainMenuScene
 {
     public const string SceneName = "MainMenu";
 
+    // ------------------------------------------------------------------------ settings
+    // Web addresses the scene gives its scripts, kept on 127.0.0.1 so no run reaches the internet
+    // (tests point them at their own server before the scene loads).
+
+    /// <summary>
+    /// RESTRequestController.restServerURL of the main menu's last-record text (ends with a slash).
+    /// </summary>
+    public static string RestServerURL = "http://127.0.0.1:8080/";
+
+    /// <summary>
+    /// PlayServices.imageUploadURL: where a shared score's screenshot is uploaded.
+    /// </summary>
+    public static string ImageUploadURL = "http://127.0.0.1:8080/3/image.xml";
+
     // ------------------------------------------------------------------------ the built scene
     // Set by Build; tests reach the scene's key objects through these.
 
@@ -47,6 +61,7 @@ public static class MainMenuScene
     public static UIController UI { get; private set; }
     public static GameObject MainMenu { get; private set; }
     public static Button PlayButton { get; private set; }
+    public static Text LastRecord { get; private set; }
     /// <summary>
     /// Every button by its object name (e.g. "Play", "Settings", "Sound", "ExtraLife", "Level2").
     /// </summary>
@@ -173,13 +188,21 @@ public static class MainMenuScene
         if (PlayServices == null)
         {
             PlayServices = Placeholders.Make("PlayServices", null, typeof(PlayServices), typeof(DoNotDestroyOnLoad)).GetComponent<PlayServices>();
-            PlayServices.achievementsData = new PlayServices.AchievementData[0];
+            PlayServices.achievementsData = new PlayServices.AchievementData[] { new PlayServices.AchievementData("ACHIEVEMENT_RUNNER", 10) };
+            PlayServices.imageUploadURL = ImageUploadURL;
         }
 
         Progress = Object.FindObjectOfType<PlayerProgressController>();
         if (Progress == null)
         {
             Progress = Placeholders.Make("PlayerProgressController", null, typeof(PlayerProgressController), typeof(DoNotDestroyOnLoad)).GetComponent<PlayerProgressController>();
+            // The sign-in message (main look: signed in, alternate: failed) is kept with it.
+            Image auth = Placeholders.MakeImage("PlayServicesAuthMessage", Progress.transform, null);
+            SwitchingVisualsButton message = auth.gameObject.AddComponent<SwitchingVisualsButton>();
+            message.visuals = auth;
+            message.mainLook = Placeholders.Sprite("PlayGames_SignedIn");
+            message.alterLook = Placeholders.Sprite("PlayGames_SignInFailed");
+            Progress.playServicesAuthMessage = message;
         }
 
         PurchaseHandler = Object.FindObjectOfType<PurchaseHandler>();
@@ -345,6 +368,9 @@ public static class MainMenuScene
         Character.standingHitbox = standing;
         Character.crouchingHitbox = crouching;
         Character.noCollideLayerName = "NoCollide";
+        // A step moves by the requested amount: with the default 2 the glide to a lane
+        // (PlayerController asks for the whole gap, up to 0.5) overshoots it and swings about it.
+        Character.moveMultiplierWalk = 1f;
 
         PlayerController = go.AddComponent<PlayerController>();
         PlayerController.characterName = "Player";
@@ -419,6 +445,15 @@ public static class MainMenuScene
         AddButton("Settings", menu, "SETTINGS", () => UI.GoToSettingsMenu());
         AddButton("Quests", menu, "QUESTS", () => UI.GoToQuestsMenu());
         AddButton("Credits", menu, "CREDITS", () => UI.GoToCreditsMenu());
+        AddButton("Leaderboard", menu, "LEADERBOARD", () => PlayServices.ShowLeaderboard());
+        AddButton("Achievements", menu, "ACHIEVEMENTS", () => PlayServices.ShowAchievements());
+        AddButton("Share", menu, "SHARE", () => PlayServices.ShareWithFriends());
+
+        // The last record, fetched from the REST server at start; under the UI root, outside the menus
+        // UIController switches, so hiding them doesn't stop its request.
+        LastRecord = Placeholders.MakeText("LastRecord", ui, "");
+        LastRecord.gameObject.AddComponent<RESTRequestController>().restServerURL = RestServerURL;
+        LastRecord.gameObject.AddComponent<RESTGetLastRecord>();
     }
 
     /// <summary>
@@ -513,6 +548,7 @@ public static class MainMenuScene
         Settings.buttonMusic = MusicButton;
         Settings.buttonAds = AdsButton;
         Settings.buttonFacebook = FacebookButton;
+        AddButton("ResetProgress", menu.transform, "RESET PROGRESS", () => Progress.ResetProgress());
 
         AddButton("SettingsBack", menu.transform, "BACK", () => UI.GoBack());
     }

@@ -50,6 +50,7 @@ public class GameOverScreen : MonoBehaviour
         go_ExtraLife.SetActive(false);
         go_DoubleCoinsSmall.SetActive(false);
         go_DoubleCoinsLarge.SetActive(false);
+        go_VideoLogo.SetActive(false);
 
         if (gameController == null)
             return;

@@ -253,6 +253,12 @@ namespace GoogleMobileAds.Api
             AdLoads.onReset.Add(OnReset);
         }
 
+        static RewardBasedVideoAd()
+        {
+            // A reset is a new app session: the SDK's singleton (and the handlers the game added to it) start anew.
+            UnityEngine.EngineHost.Resetting += () => instance = null;
+        }
+
         public static RewardBasedVideoAd Instance
         {
             get

@@ -5,13 +5,15 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the game as a fresh app launch: the engine is reset, the game's static state goes back to
-/// its initial values (as a new process would have it) and a scene is loaded as the example host does.
+/// its initial values (as a new process would have it), nothing is saved yet and a scene is loaded as the example host does.
 /// </summary>
 public static class TestApp
 {
     public static void Start(string scene = "MainMenu", int seed = 1)
     {
         EngineHost.Reset();
+        // A new player: nothing saved by an earlier run.
+        PlayerPrefs.DeleteAll();
         ResetStatics(typeof(GameControllerSingletone).Assembly);
         UnityEngine.Random.InitState(seed);
         Scenes.Register();
