@@ -77,9 +77,6 @@ namespace UnityEngine.Purchasing
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
     }
 
     public enum PurchaseFailureReason

@@ -38,11 +38,6 @@ namespace UnityEngine
             return bools.TryGetValue(id, out value) && value;
         }
 
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(StringToHash(name), value);
-        }
-
         public void SetFloat(int id, float value)
         {
             floats[id] = value;
@@ -85,25 +80,21 @@ namespace UnityEngine
         public float time
         {
             get { return m_Time; }
-            set { m_Time = value; }
         }
 
         public float value
         {
             get { return m_Value; }
-            set { m_Value = value; }
         }
 
         public float inTangent
         {
             get { return m_InTangent; }
-            set { m_InTangent = value; }
         }
 
         public float outTangent
         {
             get { return m_OutTangent; }
-            set { m_OutTangent = value; }
         }
     }
 
@@ -121,21 +112,6 @@ namespace UnityEngine
             this.keys = keys;
         }
 
-        // A straight line between two points (tangents along the line).
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(
-                new Keyframe(timeStart, valueStart, 0f, slope),
-                new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        // Smooth start and end (flat tangents).
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
         // Kept sorted by time.
         public Keyframe[] keys
         {
@@ -146,11 +122,6 @@ namespace UnityEngine
                 System.Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
                 m_Keys = sorted;
             }
-        }
-
-        public int length
-        {
-            get { return m_Keys.Length; }
         }
 
         // Cubic Hermite between the surrounding keys; before the first key or after the last, that key's

@@ -12,8 +12,6 @@ namespace UnityEngine
         protected PropertyAttribute()
         {
         }
-
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]

@@ -22,18 +22,8 @@ namespace UnityEngine.Events
             m_Calls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            m_Calls.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
-        }
-
-        // Calls every listener in the order they were added; listeners added or removed during the call
-        // take effect from the next Invoke.
+        // Calls every listener in the order they were added; listeners added during the call take effect
+        // from the next Invoke.
         public void Invoke()
         {
             foreach (UnityAction call in m_Calls.ToArray())

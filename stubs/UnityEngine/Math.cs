@@ -102,11 +102,6 @@ namespace UnityEngine
             return new Vector2(v.x, v.y);
         }
 
-        public static implicit operator Vector3(Vector2 v)
-        {
-            return new Vector3(v.x, v.y, 0f);
-        }
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
@@ -126,35 +121,10 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new System.IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new System.IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
@@ -215,11 +185,6 @@ namespace UnityEngine
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static Vector3 operator -(Vector3 a)
-        {
-            return new Vector3(-a.x, -a.y, -a.z);
-        }
-
         public static Vector3 operator *(Vector3 a, float d)
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
@@ -275,11 +240,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
             this.w = w;
-        }
-
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
         }
 
         public override string ToString()
@@ -722,14 +682,6 @@ namespace UnityEngine
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        // t is clamped to 0..1, as in Unity.
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
 
         public override string ToString()
         {
@@ -752,19 +704,16 @@ namespace UnityEngine
         public Vector3 center
         {
             get { return m_Center; }
-            set { m_Center = value; }
         }
 
         public Vector3 extents
         {
             get { return m_Extents; }
-            set { m_Extents = value; }
         }
 
         public Vector3 size
         {
             get { return m_Extents * 2f; }
-            set { m_Extents = value * 0.5f; }
         }
 
         public Vector3 min
@@ -787,24 +736,9 @@ namespace UnityEngine
                 && point.z >= lo.z && point.z <= hi.z;
         }
 
-        // Touching boxes count as intersecting, as in Unity.
-        public bool Intersects(Bounds other)
-        {
-            Vector3 aMin = min, aMax = max, bMin = other.min, bMax = other.max;
-            return aMin.x <= bMax.x && aMax.x >= bMin.x
-                && aMin.y <= bMax.y && aMax.y >= bMin.y
-                && aMin.z <= bMax.z && aMax.z >= bMin.z;
-        }
-
         public void Encapsulate(Vector3 point)
         {
             SetMinMax(Min(min, point), Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
         }
 
         private void SetMinMax(Vector3 lo, Vector3 hi)

@@ -23,12 +23,6 @@ namespace UnityEngine
 
         private int mask;
 
-        public int value
-        {
-            get { return mask; }
-            set { mask = value; }
-        }
-
         public static implicit operator int(LayerMask mask)
         {
             return mask.mask;
@@ -56,37 +50,13 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int result = 0;
-            if (layerNames == null)
-            {
-                return result;
-            }
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    result |= 1 << layer;
-                }
-            }
-            return result;
-        }
     }
 
     public struct RaycastHit
     {
-        internal Vector3 m_Point;
         internal Vector3 m_Normal;
-        internal float m_Distance;
-        internal Collider m_Collider;
 
-        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public Collider collider { get { return m_Collider; } }
+        public Vector3 normal { get { return m_Normal; } }
     }
 
     public class Collision
@@ -97,9 +67,6 @@ namespace UnityEngine
         {
             m_Collider = other;
         }
-
-        // The other side's collider.
-        public Collider collider { get { return m_Collider; } }
 
         // Like Unity: the other side's Rigidbody's GameObject if it has one, else its collider's.
         public GameObject gameObject
@@ -233,7 +200,7 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         // 0 = X, 1 = Y, 2 = Z.
-        public int direction { get; set; } = 1;
+        public int direction { get; } = 1;
 
         internal override void GetWorldBox(out Vector3 min, out Vector3 max)
         {
@@ -285,7 +252,7 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        public bool isKinematic { get; }
 
         public Vector3 position
         {
@@ -451,10 +418,7 @@ namespace UnityEngine
                 {
                     best = t;
                     found = true;
-                    hitInfo.m_Distance = t;
                     hitInfo.m_Normal = normal;
-                    hitInfo.m_Point = origin + dir * t - normal * grow;
-                    hitInfo.m_Collider = c;
                 }
             }
             return found;
@@ -730,7 +694,7 @@ namespace UnityEngine
 
     public static partial class EngineHost
     {
-        // Names a layer (0..31) for LayerMask.NameToLayer / GetMask. Layer names survive Reset.
+        // Names a layer (0..31) for LayerMask.NameToLayer. Layer names survive Reset.
         public static void DefineLayer(int layer, string name)
         {
             if (layer < 0 || layer > 31)

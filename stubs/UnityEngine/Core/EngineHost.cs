@@ -245,11 +245,6 @@ namespace UnityEngine
             Broadcast("OnApplicationPause", paused, true);
         }
 
-        public static void Focus(bool focused)
-        {
-            Broadcast("OnApplicationFocus", focused, true);
-        }
-
         // ================================================================ for other stubs
 
         // Runs at the start of the next frame (may be called from any thread).

@@ -14,10 +14,6 @@ namespace UnityEngine
         internal bool m_AssetRoot;       // set by EngineHost.MakeAsset
         private string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             m_Name = name;
@@ -25,18 +21,6 @@ namespace UnityEngine
             Transform t = new Transform();
             m_Transform = t;
             EngineHost.Attach(this, t);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            if (components == null)
-            {
-                return;
-            }
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
         }
 
         public Transform transform

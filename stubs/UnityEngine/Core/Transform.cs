@@ -114,7 +114,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
         }
 
         internal Transform root
