@@ -90,6 +90,24 @@ namespace GoogleMobileAds.Api
         }
 
         internal const string NoFill = "No fill";
+
+        /// <summary>
+        /// Answers a load request on a later frame, as the SDK calls back: failed with "No fill" while
+        /// AdMob is unavailable, else loaded. Nothing is answered once the ad is gone.
+        /// </summary>
+        internal static void AnswerLater(Func<bool> gone, Action loaded, Action<AdFailedToLoadEventArgs> failed)
+        {
+            UnityEngine.EngineHost.Later(() =>
+            {
+                if (gone()) return;
+                if (!AdsStandIn.AdMobAvailable)
+                {
+                    failed(new AdFailedToLoadEventArgs { Message = NoFill });
+                    return;
+                }
+                loaded();
+            });
+        }
     }
 
     public class BannerView
@@ -131,17 +149,9 @@ namespace GoogleMobileAds.Api
         {
             if (destroyed) return;
             AdsStandIn.BannerRequests++;
-            UnityEngine.EngineHost.Later(() =>
-            {
-                if (destroyed) return;
-                if (!AdsStandIn.AdMobAvailable)
-                {
-                    if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = AdLoads.NoFill });
-                    return;
-                }
-                loaded = true;
-                if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
-            });
+            AdLoads.AnswerLater(() => destroyed,
+                () => { loaded = true; if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty); },
+                e => { if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, e); });
         }
 
         public void Hide()
@@ -185,17 +195,9 @@ namespace GoogleMobileAds.Api
             if (destroyed) return;
             requested = true;
             loaded = false;
-            UnityEngine.EngineHost.Later(() =>
-            {
-                if (destroyed) return;
-                if (!AdsStandIn.AdMobAvailable)
-                {
-                    if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = AdLoads.NoFill });
-                    return;
-                }
-                loaded = true;
-                if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
-            });
+            AdLoads.AnswerLater(() => destroyed,
+                () => { loaded = true; if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty); },
+                e => { if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, e); });
         }
 
         public bool IsLoaded()
@@ -278,16 +280,9 @@ namespace GoogleMobileAds.Api
             this.adUnitId = adUnitId;
             requested = true;
             loaded = false;
-            UnityEngine.EngineHost.Later(() =>
-            {
-                if (!AdsStandIn.AdMobAvailable)
-                {
-                    if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = AdLoads.NoFill });
-                    return;
-                }
-                loaded = true;
-                if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
-            });
+            AdLoads.AnswerLater(() => false,
+                () => { loaded = true; if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty); },
+                e => { if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, e); });
         }
 
         public bool IsLoaded()
