@@ -272,7 +272,7 @@ public static class CharacterSelectionScene
         Transform screen = CharacterSelectScreen.transform;
         Controller.characterSelectScreen = CharacterSelectScreen;
 
-        Placeholders.MakeText("Title", screen, "CHOOSE YOUR FRUIT");
+        Placeholders.MakeText("Title", screen, "CHOOSE YOUR CHARACTER");
 
         MiddleButtonHolder = Placeholders.Make("MiddleButtons", screen);
         Transform middle = MiddleButtonHolder.transform;
@@ -302,10 +302,7 @@ public static class CharacterSelectionScene
         AddButton("NextCharacter", screen, ">", () => Controller.forceSwitchCharacter(1));
         AddButton("Back", screen, "BACK", Controller.OnMainMenuButtonPressed);
 
-        // The controller has no public handler that opens the dialog (GoToBuyCharacterDialog is
-        // private), so the button switches the screens itself, as a Unity button's persistent
-        // GameObject.SetActive calls would.
-        AddButton("RandomCharacter", screen, "RANDOM " + GameControllerSingletone.RandomCharacterCost, OpenBuyCharacterDialog);
+        AddButton("RandomCharacter", screen, "RANDOM " + GameControllerSingletone.RandomCharacterCost, Controller.OnRandomCharacterButtonPressed);
 
         Button facebook = AddButton("CoinsForFacebook", screen, "", Controller.OnCoinsForFacebookClicked);
         Controller.coinsForFacebookButton = facebook.gameObject;
@@ -391,16 +388,5 @@ public static class CharacterSelectionScene
         fade.fadeTime = 0.5f;
         fade.startFaded = false;
         return fade;
-    }
-
-    /// <summary>
-    /// What the controller's private GoToBuyCharacterDialog does: the dialog replaces the select screen
-    /// and the coin shop.
-    /// </summary>
-    private static void OpenBuyCharacterDialog()
-    {
-        Controller.characterSelectScreen.SetActive(false);
-        Controller.buyCharacterDialog.SetActive(true);
-        Controller.buyCoinsScreen.SetActive(false);
     }
 }

@@ -426,7 +426,7 @@ public static class MainMenuScene
         MainMenu = Placeholders.Make("MainMenu", ui);
         Transform menu = MainMenu.transform;
 
-        Placeholders.MakeText("Title", menu, "FRUIT RUNNER");
+        Placeholders.MakeText("Title", menu, "MAIN MENU");
 
         Text best = Placeholders.MakeText("BestScore", menu, "");
         Score bestScore = best.gameObject.AddComponent<Score>();

@@ -1,7 +1,7 @@
 // The example host: registers the scenes, loads MainMenu (or the scene named as the first argument),
 // presses Play as the main menu's Play button would, drags between lanes as a finger would, runs
 // frames until the restart or win menu shows (or 120 s of game time), printing each second the
-// texts the active UI Text components show.
+// texts the active UI Text components show, then quits as the app would (the game saves its progress).
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -103,6 +103,8 @@ public static class Program
             System.Console.WriteLine("score " + gc.GetCurrentScore() + ", best " + gc.BestScore
                 + ", coins gained " + gc.CoinsGained + ", total coins " + gc.TotalCoins);
         }
+        // The app quits: the game saves its progress and PlayerPrefs are written.
+        EngineHost.Quit();
         System.Console.WriteLine("exceptions: " + EngineHost.ExceptionCount);
         return 0;
     }

@@ -667,6 +667,15 @@ public class CharacterSelectionController : MonoBehaviour {
 		GoToSelectScreen();
 	}
 	
+	public void OnRandomCharacterButtonPressed()
+	{
+		// Not enough coins opens the coin shop instead of the dialog.
+		if(gameController.IsEnoughMoneyForRandomCharacterPurchase())
+			GoToBuyCharacterDialog();
+		else
+			GoToBuyCoinsScreen();
+	}
+	
 	public void OnBuyCharacterDialogAccepted()
 	{
 		BuyRandomCharacter();

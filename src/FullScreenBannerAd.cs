@@ -79,6 +79,7 @@ public class FullScreenBannerAd
     public void HandleOnAdClosed(object sender, EventArgs args)
     {
         MonoBehaviour.print("HandleAdClosed event received");
+        CreateInterstitial();
     }
 
     public void HandleOnAdLeavingApplication(object sender, EventArgs args)

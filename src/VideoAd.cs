@@ -53,14 +53,14 @@ public class VideoAd
 
         if (Advertisement.IsReady(AdCredentials.unityAd_rewardedVideo))
         {
-            Debug.Log("VideoAd.Show: AdMob rewarded video shown");
+            Debug.Log("VideoAd.Show: Unity rewarded video shown");
             AppsFlyerUtils.SendStats_UnityAds();
             ShowOptions options = new ShowOptions { resultCallback = unityResultCallback };
             Advertisement.Show(AdCredentials.unityAd_rewardedVideo, options);
         }
         else if (rewardBasedVideo.IsLoaded())
         {
-            Debug.Log("VideoAd.Show: Unity rewarded video shown");
+            Debug.Log("VideoAd.Show: AdMob rewarded video shown");
             rewardBasedVideo.Show();
         }
         else

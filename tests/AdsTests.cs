@@ -239,6 +239,23 @@ public class AdsTests
     }
 
     [Fact]
+    public void AfterAnInterstitialIsClosedTheNextDueAdIsAgainAnInterstitial()
+    {
+        TestApp.Start();
+        AdsStandIn.UnityAdsReady = false;
+        for (int shown = 1; shown <= 2; shown++)
+        {
+            for (int death = 1; death <= 6; death++)
+            {
+                Play(0f, false);
+                Hit();
+                Restart();
+            }
+            Assert.Equal(shown, AdsStandIn.InterstitialsShown);
+        }
+    }
+
+    [Fact]
     public void ThreeLongDeathsBringTheUnityVideoWhenNoInterstitialIsLoaded()
     {
         TestApp.Start();

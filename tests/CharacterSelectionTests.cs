@@ -239,6 +239,19 @@ public class CharacterSelectionTests
     }
 
     [Fact]
+    public void RandomCharacterWithTooFewCoinsOpensTheCoinShop()
+    {
+        Open(coins: 50);
+
+        Press("RandomCharacter");
+        EngineHost.Frame();
+
+        Assert.True(ShopOpen);
+        Assert.False(CharacterSelectionScene.BuyCharacterDialog.activeSelf);
+        Assert.Equal(0, EngineHost.ExceptionCount);
+    }
+
+    [Fact]
     public void RealMoneyCharacterIsGrantedAndSelectedOnlyWhenPaid()
     {
         Open();

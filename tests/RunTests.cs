@@ -213,6 +213,24 @@ public class RunTests
     }
 
     [Fact]
+    public void QuittingKeepsALostRunsBestScoreCoinsAndPlayTimeForTheNextStart()
+    {
+        Launch();
+        Play();
+        EngineHost.RunSeconds(1.6f);
+        HitAnObstacle();
+        EngineHost.RunSeconds(0.6f);
+        int coins = MainMenuScene.GameController.CoinsGained;
+
+        EngineHost.Quit();
+        TestApp.Start(newPlayer: false);
+
+        Assert.Equal(1, MainMenuScene.GameController.BestScore);
+        Assert.Equal(coins, MainMenuScene.GameController.TotalCoins);
+        Assert.True(PlayerProgressController.Instance.playerProgress.totalPlayTime > 0);
+    }
+
+    [Fact]
     public void AnExtraLifeCharacterSurvivesTheFirstHitAndTakesItsDamagedLook()
     {
         Launch();

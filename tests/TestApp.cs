@@ -5,15 +5,23 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the game as a fresh app launch: the engine is reset, the game's static state goes back to
-/// its initial values (as a new process would have it), nothing is saved yet and a scene is loaded as the example host does.
+/// its initial values (as a new process would have it), nothing is saved yet (or, for the same player,
+/// what the last run saved is read back) and a scene is loaded as the example host does.
 /// </summary>
 public static class TestApp
 {
-    public static void Start(string scene = "MainMenu", int seed = 1)
+    public static void Start(string scene = "MainMenu", int seed = 1, bool newPlayer = true)
     {
         EngineHost.Reset();
-        // A new player: nothing saved by an earlier run.
-        PlayerPrefs.DeleteAll();
+        if (newPlayer)
+        {
+            // A new player: nothing saved by an earlier run.
+            PlayerPrefs.DeleteAll();
+        }
+        else
+        {
+            PlayerPrefs.Load();
+        }
         ResetStatics(typeof(GameControllerSingletone).Assembly);
         UnityEngine.Random.InitState(seed);
         Scenes.Register();

@@ -69,14 +69,7 @@ namespace UnityEngine
                 LogUnknownScene(name);
                 return;
             }
-            foreach (GameObject go in s_GameObjects.ToArray())
-            {
-                if (!go.m_Destroyed && ReferenceEquals(go.m_Transform.m_Parent, null)
-                    && !go.m_DontDestroyOnLoad && !go.m_AssetRoot)
-                {
-                    DestroyGameObject(go, true);
-                }
-            }
+            DestroyRoots(false);
             s_ActiveScene = name;
             Time.s_LevelLoadTime = Time.s_Time;
             s_Building++;
@@ -235,9 +228,13 @@ namespace UnityEngine
             }
         }
 
+        // As the app quits: OnApplicationQuit, then every object is destroyed as at a scene unload (OnDisable/OnDestroy
+        // run), then PlayerPrefs are written.
         public static void Quit()
         {
             Broadcast("OnApplicationQuit", null, false);
+            DestroyRoots(true);
+            PlayerPrefs.Save();
         }
 
         public static void Pause(bool paused)
@@ -715,6 +712,19 @@ namespace UnityEngine
         }
 
         // The object and everything under it: OnDisable (where enabled), OnDestroy (where awoken), then gone.
+        // Destroys every live scene root with messages; DontDestroyOnLoad ones only when all is true.
+        private static void DestroyRoots(bool all)
+        {
+            foreach (GameObject go in s_GameObjects.ToArray())
+            {
+                if (!go.m_Destroyed && ReferenceEquals(go.m_Transform.m_Parent, null)
+                    && (all || !go.m_DontDestroyOnLoad) && !go.m_AssetRoot)
+                {
+                    DestroyGameObject(go, true);
+                }
+            }
+        }
+
         private static void DestroyGameObject(GameObject go, bool messages)
         {
             if (go.m_Destroyed)
