@@ -38,15 +38,6 @@ public static class AdsStandIn
     /// <summary>AdMob interstitials shown.</summary>
     public static int InterstitialsShown;
 
-    /// <summary>AdMob rewarded videos shown.</summary>
-    public static int RewardedVideosShown;
-
-    /// <summary>AdMob banner loads requested.</summary>
-    public static int BannerRequests;
-
-    /// <summary>The app id given to MobileAds.Initialize (null before).</summary>
-    public static string MobileAdsAppId;
-
     /// <summary>A banner is on screen: a BannerView has loaded and is neither hidden nor destroyed.</summary>
     public static bool BannerShown
     {
@@ -72,9 +63,6 @@ public static class AdsStandIn
         Skip = false;
         UnityAdsShown.Clear();
         InterstitialsShown = 0;
-        RewardedVideosShown = 0;
-        BannerRequests = 0;
-        MobileAdsAppId = null;
     }
 }
 

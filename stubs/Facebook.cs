@@ -34,9 +34,6 @@ public static class FacebookStandIn
     /// <summary>Login attempts (LogInWithReadPermissions calls).</summary>
     public static int LoginAttempts;
 
-    /// <summary>FB.ActivateApp calls.</summary>
-    public static int AppActivations;
-
     static FacebookStandIn()
     {
         EngineHost.Resetting += ResetControls;
@@ -48,7 +45,6 @@ public static class FacebookStandIn
         UserId = "10000000000001";
         Shares.Clear();
         LoginAttempts = 0;
-        AppActivations = 0;
     }
 }
 
@@ -131,7 +127,6 @@ namespace Facebook.Unity
 
         public static void ActivateApp()
         {
-            FacebookStandIn.AppActivations++;
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)

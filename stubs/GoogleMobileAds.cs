@@ -13,49 +13,29 @@ namespace GoogleMobileAds.Api
     {
         public static void Initialize(string appId)
         {
-            AdsStandIn.MobileAdsAppId = appId;
             UnityEngine.Debug.Log("[Google Mobile Ads stand-in] initialized with app id " + appId);
         }
     }
 
     public class AdRequest
     {
-        internal readonly List<string> testDevices;
-
-        private AdRequest(List<string> testDevices)
-        {
-            this.testDevices = testDevices;
-        }
-
         public class Builder
         {
-            private readonly List<string> testDevices = new List<string>();
-
             public Builder AddTestDevice(string deviceId)
             {
-                testDevices.Add(deviceId);
                 return this;
             }
 
             public AdRequest Build()
             {
-                return new AdRequest(new List<string>(testDevices));
+                return new AdRequest();
             }
         }
     }
 
     public class AdSize
     {
-        public static readonly AdSize Banner = new AdSize(320, 50);
-
-        internal readonly int width;
-        internal readonly int height;
-
-        private AdSize(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
+        public static readonly AdSize Banner = new AdSize();
     }
 
     public enum AdPosition
@@ -120,9 +100,6 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-        internal readonly string adUnitId;
-        internal readonly AdSize adSize;
-        internal readonly AdPosition position;
         private bool loaded;
         private bool hidden;
         private bool destroyed;
@@ -134,9 +111,6 @@ namespace GoogleMobileAds.Api
 
         public BannerView(string adUnitId, AdSize adSize, AdPosition position)
         {
-            this.adUnitId = adUnitId;
-            this.adSize = adSize;
-            this.position = position;
             views.Add(this);
         }
 
@@ -148,7 +122,6 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request)
         {
             if (destroyed) return;
-            AdsStandIn.BannerRequests++;
             AdLoads.AnswerLater(() => destroyed,
                 () => { loaded = true; if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty); },
                 e => { if (OnAdFailedToLoad != null) OnAdFailedToLoad(this, e); });
@@ -174,14 +147,12 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
-        internal readonly string adUnitId;
         private bool requested;
         private bool loaded;
         private bool destroyed;
 
         public InterstitialAd(string adUnitId)
         {
-            this.adUnitId = adUnitId;
             AdLoads.onReset.Add(OnReset);
         }
 
@@ -248,7 +219,6 @@ namespace GoogleMobileAds.Api
 
         private bool requested;
         private bool loaded;
-        internal string adUnitId;
 
         private RewardBasedVideoAd()
         {
@@ -277,7 +247,6 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            this.adUnitId = adUnitId;
             requested = true;
             loaded = false;
             AdLoads.AnswerLater(() => false,
@@ -301,7 +270,6 @@ namespace GoogleMobileAds.Api
             loaded = false;
             requested = false;
             bool watched = !AdsStandIn.Skip;
-            AdsStandIn.RewardedVideosShown++;
             UnityEngine.EngineHost.Later(() =>
             {
                 if (OnAdOpening != null) OnAdOpening(this, EventArgs.Empty);

@@ -21,7 +21,6 @@ public static class PlayGamesStandIn
     {
         public byte[] data = new byte[0];
         public string description = string.Empty;
-        public TimeSpan playedTime;
     }
 
     /// <summary>A score reported through Social.ReportScore.</summary>
@@ -82,26 +81,16 @@ namespace GooglePlayGames.BasicApi
 
     public class PlayGamesClientConfiguration
     {
-        internal readonly bool savedGamesEnabled;
-
-        internal PlayGamesClientConfiguration(bool savedGamesEnabled)
-        {
-            this.savedGamesEnabled = savedGamesEnabled;
-        }
-
         public class Builder
         {
-            private bool savedGamesEnabled;
-
             public Builder EnableSavedGames()
             {
-                savedGamesEnabled = true;
                 return this;
             }
 
             public PlayGamesClientConfiguration Build()
             {
-                return new PlayGamesClientConfiguration(savedGamesEnabled);
+                return new PlayGamesClientConfiguration();
             }
         }
     }
@@ -112,9 +101,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public enum SavedGameRequestStatus
     {
         Success = 1,
-        InternalError = -2,
-        AuthenticationError = -3,
-        BadInputError = -4
+        InternalError = -2
     }
 
     public enum ConflictResolutionStrategy
@@ -129,23 +116,19 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public class SavedGameMetadataUpdate
     {
-        internal readonly TimeSpan? playedTime;
         internal readonly string description;
 
-        private SavedGameMetadataUpdate(TimeSpan? playedTime, string description)
+        private SavedGameMetadataUpdate(string description)
         {
-            this.playedTime = playedTime;
             this.description = description;
         }
 
         public class Builder
         {
-            private TimeSpan? playedTime;
             private string description;
 
             public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime)
             {
-                playedTime = newPlayedTime;
                 return this;
             }
 
@@ -157,7 +140,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
             public SavedGameMetadataUpdate Build()
             {
-                return new SavedGameMetadataUpdate(playedTime, description);
+                return new SavedGameMetadataUpdate(description);
             }
         }
     }
@@ -194,21 +177,12 @@ namespace GooglePlayGames.BasicApi.SavedGame
     // Saved games in PlayGamesStandIn.Saves; every answer comes on a later frame like the real client's.
     internal class StandInSavedGameClient : ISavedGameClient
     {
-        private readonly PlayGamesPlatform platform;
-
-        internal StandInSavedGameClient(PlayGamesPlatform platform)
-        {
-            this.platform = platform;
-        }
-
         public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
             SavedGameRequestStatus status;
             ISavedGameMetadata metadata = null;
-            if (!platform.localUser.authenticated) status = SavedGameRequestStatus.AuthenticationError;
-            else if (string.IsNullOrEmpty(filename)) status = SavedGameRequestStatus.BadInputError;
-            else if (PlayGamesStandIn.OpenFails) status = SavedGameRequestStatus.InternalError;
+            if (PlayGamesStandIn.OpenFails) status = SavedGameRequestStatus.InternalError;
             else
             {
                 PlayGamesStandIn.SavedFile file;
@@ -224,9 +198,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
             StandInSavedGameMetadata game = metadata as StandInSavedGameMetadata;
             SavedGameRequestStatus status;
             byte[] data = null;
-            if (game == null) status = SavedGameRequestStatus.BadInputError;
-            else if (!platform.localUser.authenticated) status = SavedGameRequestStatus.AuthenticationError;
-            else if (PlayGamesStandIn.ReadFails) status = SavedGameRequestStatus.InternalError;
+            if (PlayGamesStandIn.ReadFails) status = SavedGameRequestStatus.InternalError;
             else
             {
                 PlayGamesStandIn.SavedFile file;
@@ -242,25 +214,16 @@ namespace GooglePlayGames.BasicApi.SavedGame
             Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
             StandInSavedGameMetadata game = metadata as StandInSavedGameMetadata;
-            SavedGameRequestStatus status;
-            ISavedGameMetadata written = null;
-            if (game == null || updatedBinaryData == null) status = SavedGameRequestStatus.BadInputError;
-            else if (!platform.localUser.authenticated) status = SavedGameRequestStatus.AuthenticationError;
-            else
+            PlayGamesStandIn.SavedFile file;
+            if (!PlayGamesStandIn.Saves.TryGetValue(game.filename, out file))
             {
-                PlayGamesStandIn.SavedFile file;
-                if (!PlayGamesStandIn.Saves.TryGetValue(game.filename, out file))
-                {
-                    file = new PlayGamesStandIn.SavedFile();
-                    PlayGamesStandIn.Saves[game.filename] = file;
-                }
-                file.data = (byte[])updatedBinaryData.Clone();
-                if (updateForMetadata != null && updateForMetadata.description != null) file.description = updateForMetadata.description;
-                if (updateForMetadata != null && updateForMetadata.playedTime.HasValue) file.playedTime = updateForMetadata.playedTime.Value;
-                written = new StandInSavedGameMetadata(game.filename, file.description);
-                status = SavedGameRequestStatus.Success;
+                file = new PlayGamesStandIn.SavedFile();
+                PlayGamesStandIn.Saves[game.filename] = file;
             }
-            if (callback != null) EngineHost.Later(() => callback(status, written));
+            file.data = (byte[])updatedBinaryData.Clone();
+            if (updateForMetadata != null && updateForMetadata.description != null) file.description = updateForMetadata.description;
+            ISavedGameMetadata written = new StandInSavedGameMetadata(game.filename, file.description);
+            if (callback != null) EngineHost.Later(() => callback(SavedGameRequestStatus.Success, written));
         }
     }
 }
@@ -300,7 +263,6 @@ namespace GooglePlayGames
             }
         }
 
-        private readonly PlayGamesClientConfiguration configuration;
         private readonly LocalPlayer player = new LocalPlayer();
         private readonly StandInSavedGameClient savedGameClient;
 
@@ -313,10 +275,9 @@ namespace GooglePlayGames
             };
         }
 
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
+        private PlayGamesPlatform()
         {
-            this.configuration = configuration;
-            savedGameClient = new StandInSavedGameClient(this);
+            savedGameClient = new StandInSavedGameClient();
         }
 
         public static bool DebugLogEnabled { get; set; }
@@ -325,7 +286,7 @@ namespace GooglePlayGames
         {
             get
             {
-                if (instance == null) instance = new PlayGamesPlatform(new PlayGamesClientConfiguration.Builder().Build());
+                if (instance == null) instance = new PlayGamesPlatform();
                 return instance;
             }
         }
@@ -337,7 +298,7 @@ namespace GooglePlayGames
                 Log("already initialized; ignoring InitializeInstance");
                 return;
             }
-            instance = new PlayGamesPlatform(configuration);
+            instance = new PlayGamesPlatform();
         }
 
         public static PlayGamesPlatform Activate()
@@ -355,8 +316,6 @@ namespace GooglePlayGames
         {
             get
             {
-                if (!configuration.savedGamesEnabled)
-                    throw new InvalidOperationException("Play Games stand-in: saved games were not enabled in the client configuration");
                 return savedGameClient;
             }
         }
@@ -405,11 +364,6 @@ namespace GooglePlayGames
             }
             PlayGamesStandIn.AchievementsShown++;
             Debug.Log("[Play Games stand-in] achievements UI shown");
-        }
-
-        IAchievement IStandInSocialPlatform.CreateAchievement()
-        {
-            return new StandInAchievement();
         }
 
         private static void Log(string message)

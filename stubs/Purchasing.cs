@@ -15,14 +15,8 @@ public static class PurchasingStandIn
     /// <summary>Product ids passed to IStoreController.InitiatePurchase, in order.</summary>
     public static readonly List<string> PurchasesStarted = new List<string>();
 
-    /// <summary>Product ids delivered to IStoreListener.ProcessPurchase (approved or restored), in order.</summary>
-    public static readonly List<string> PurchasesProcessed = new List<string>();
-
     /// <summary>Non-consumable product ids approved so far; an Apple restore delivers them again.</summary>
     public static readonly HashSet<string> Owned = new HashSet<string>();
-
-    /// <summary>Calls of UnityPurchasing.Initialize.</summary>
-    public static int Initializations;
 
     /// <summary>Calls of IAppleExtensions.RestoreTransactions.</summary>
     public static int Restores;
@@ -37,9 +31,7 @@ public static class PurchasingStandIn
     static void ResetControls()
     {
         PurchasesStarted.Clear();
-        PurchasesProcessed.Clear();
         Owned.Clear();
-        Initializations = 0;
         Restores = 0;
         if (lastStore != null) lastStore.pending = null;
     }
@@ -81,8 +73,6 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        ExistingPurchasePending,
-        ProductUnavailable,
         PaymentDeclined
     }
 
@@ -232,7 +222,6 @@ namespace UnityEngine.Purchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            PurchasingStandIn.Initializations++;
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in builder.products)
             {
@@ -265,16 +254,6 @@ namespace UnityEngine.Purchasing
         {
             PurchasingStandIn.PurchasesStarted.Add(product.definition.id);
             PurchasingStandIn.lastStore = this;
-            if (pending != null)
-            {
-                EngineHost.Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
-                return;
-            }
-            if (products.WithID(product.definition.id) == null || !product.availableToPurchase)
-            {
-                EngineHost.Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
-                return;
-            }
             // Nobody pays here: unless a test approves it first, the purchase is declined on the next frame.
             pending = product;
             EngineHost.Later(() =>
@@ -288,7 +267,6 @@ namespace UnityEngine.Purchasing
 
         internal PurchaseProcessingResult Deliver(Product product)
         {
-            PurchasingStandIn.PurchasesProcessed.Add(product.definition.id);
             return listener.ProcessPurchase(new PurchaseEventArgs(product));
         }
 

@@ -26,16 +26,11 @@ namespace UnityEngine.SocialPlatforms
     {
         void ReportScore(long score, string board, Action<bool> callback);
         void ShowAchievementsUI();
-        IAchievement CreateAchievement();
     }
 
-    internal class StandInAchievement : IAchievement
-    {
-        public string id { get; set; }
-    }
-
-    // The platform active before any other is activated: no account, so nothing signs in or is recorded.
-    internal class NoSocialPlatform : ISocialPlatform, IStandInSocialPlatform
+    // The platform active before any other is activated: no account, so nobody is signed in. The game
+    // activates Play Games before it signs in, scores or shows achievements.
+    internal class NoSocialPlatform : ISocialPlatform
     {
         private class NoUser : ILocalUser
         {
@@ -46,8 +41,6 @@ namespace UnityEngine.SocialPlatforms
 
             public void Authenticate(Action<bool> callback)
             {
-                Debug.LogWarning("[Social stand-in] no social platform is active; sign-in fails");
-                if (callback != null) EngineHost.Later(() => callback(false));
             }
         }
 
@@ -56,21 +49,6 @@ namespace UnityEngine.SocialPlatforms
         public ILocalUser localUser
         {
             get { return user; }
-        }
-
-        public void ReportScore(long score, string board, Action<bool> callback)
-        {
-            if (callback != null) EngineHost.Later(() => callback(false));
-        }
-
-        public void ShowAchievementsUI()
-        {
-            Debug.LogWarning("[Social stand-in] no social platform is active; achievements UI not shown");
-        }
-
-        public IAchievement CreateAchievement()
-        {
-            return new StandInAchievement();
         }
     }
 }
@@ -113,9 +91,10 @@ namespace UnityEngine
             StandIn().ShowAchievementsUI();
         }
 
+        // The game never creates one (its getAchievement is not called).
         public static IAchievement CreateAchievement()
         {
-            return StandIn().CreateAchievement();
+            return null;
         }
 
         private static IStandInSocialPlatform StandIn()

@@ -101,11 +101,6 @@ namespace UnityEngine
         {
             return new Vector2(v.x, v.y);
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
-        }
     }
 
     public struct Vector3
@@ -200,17 +195,6 @@ namespace UnityEngine
             return new Vector3(a.x / d, a.y / d, a.z / d);
         }
 
-        // Unity compares vectors approximately.
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            return (a - b).sqrMagnitude < 1e-10f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b)
-        {
-            return !(a == b);
-        }
-
         public override bool Equals(object other)
         {
             return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
@@ -240,11 +224,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
             this.w = w;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
         }
     }
 
@@ -425,11 +404,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return System.HashCode.Combine(x, y, z, w);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
         }
     }
 
@@ -648,15 +622,6 @@ namespace UnityEngine
                 m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
                 m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
         }
-
-        public override string ToString()
-        {
-            var c = CultureInfo.InvariantCulture;
-            return string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m00, m01, m02, m03)
-                + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m10, m11, m12, m13)
-                + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m20, m21, m22, m23)
-                + string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", m30, m31, m32, m33);
-        }
     }
 
     public struct Color
@@ -755,11 +720,6 @@ namespace UnityEngine
         private static Vector3 Max(Vector3 a, Vector3 b)
         {
             return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z));
-        }
-
-        public override string ToString()
-        {
-            return "Center: " + m_Center + ", Extents: " + m_Extents;
         }
     }
 

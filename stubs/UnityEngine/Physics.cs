@@ -178,51 +178,19 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-
-        internal override void GetWorldBox(out Vector3 min, out Vector3 max)
-        {
-            Vector3 c = transform.localToWorldMatrix.MultiplyPoint(center);
-            Vector3 s = transform.lossyScale;
-            float r = Mathf.Abs(radius) * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-            Vector3 ext = new Vector3(r, r, r);
-            min = c - ext;
-            max = c + ext;
-        }
-    }
-
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        // 0 = X, 1 = Y, 2 = Z.
-        public int direction { get; } = 1;
 
         internal override void GetWorldBox(out Vector3 min, out Vector3 max)
         {
             Vector3 s = transform.lossyScale;
-            float sx = Mathf.Abs(s.x), sy = Mathf.Abs(s.y), sz = Mathf.Abs(s.z);
-            Vector3 axis;
-            float radiusScale;
-            if (direction == 0)
-            {
-                axis = new Vector3(1f, 0f, 0f);
-                radiusScale = Mathf.Max(sy, sz);
-            }
-            else if (direction == 2)
-            {
-                axis = new Vector3(0f, 0f, 1f);
-                radiusScale = Mathf.Max(sx, sy);
-            }
-            else
-            {
-                axis = new Vector3(0f, 1f, 0f);
-                radiusScale = Mathf.Max(sx, sz);
-            }
+            float sx = Mathf.Abs(s.x), sz = Mathf.Abs(s.z);
+            // Along Y, as the game's capsules are.
+            Vector3 axis = new Vector3(0f, 1f, 0f);
+            float radiusScale = Mathf.Max(sx, sz);
 
             // The segment between the two cap centres, in world space, grown by the world radius.
             float r = Mathf.Abs(radius);
@@ -252,7 +220,6 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; }
 
         public Vector3 position
         {
@@ -286,22 +253,15 @@ namespace UnityEngine
             m_HasMove = false;
 
             Vector3 pos = hasMove ? m_MoveTarget : transform.position;
-            if (!isKinematic)
+            if (useGravity)
             {
-                if (useGravity)
-                {
-                    m_Velocity = m_Velocity + Physics.gravityValue * dt;
-                }
-                if (mass > 0f)
-                {
-                    m_Velocity = m_Velocity + force * (dt / mass);
-                }
-                pos = pos + m_Velocity * dt;
+                m_Velocity = m_Velocity + Physics.gravityValue * dt;
             }
-            else if (!hasMove)
+            if (mass > 0f)
             {
-                return;
+                m_Velocity = m_Velocity + force * (dt / mass);
             }
+            pos = pos + m_Velocity * dt;
             transform.position = pos;
         }
 
@@ -349,9 +309,9 @@ namespace UnityEngine
         {
             // The world AABB of the (possibly rotated) query box.
             Vector3 h = new Vector3(Mathf.Abs(halfExtents.x), Mathf.Abs(halfExtents.y), Mathf.Abs(halfExtents.z));
-            Vector3 ax = Rotate(orientation, new Vector3(h.x, 0f, 0f));
-            Vector3 ay = Rotate(orientation, new Vector3(0f, h.y, 0f));
-            Vector3 az = Rotate(orientation, new Vector3(0f, 0f, h.z));
+            Vector3 ax = orientation * new Vector3(h.x, 0f, 0f);
+            Vector3 ay = orientation * new Vector3(0f, h.y, 0f);
+            Vector3 az = orientation * new Vector3(0f, 0f, h.z);
             Vector3 ext = new Vector3(
                 Mathf.Abs(ax.x) + Mathf.Abs(ay.x) + Mathf.Abs(az.x),
                 Mathf.Abs(ax.y) + Mathf.Abs(ay.y) + Mathf.Abs(az.y),
@@ -607,7 +567,7 @@ namespace UnityEngine
             foreach (Entry e in entries)
             {
                 Rigidbody body = e.body;
-                if (body == null || body.isKinematic || e.collider.isTrigger)
+                if (body == null || e.collider.isTrigger)
                 {
                     continue;
                 }
@@ -677,19 +637,6 @@ namespace UnityEngine
         {
             return axis == 0 ? v.x : axis == 1 ? v.y : v.z;
         }
-
-        // q * v, written out so it does not depend on a Quaternion * Vector3 operator.
-        private static Vector3 Rotate(Quaternion q, Vector3 v)
-        {
-            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
-            float xx = q.x * x, yy = q.y * y, zz = q.z * z;
-            float xy = q.x * y, xz = q.x * z, yz = q.y * z;
-            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
-            return new Vector3(
-                (1f - (yy + zz)) * v.x + (xy - wz) * v.y + (xz + wy) * v.z,
-                (xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
-                (xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
-        }
     }
 
     public static partial class EngineHost
@@ -705,7 +652,7 @@ namespace UnityEngine
         }
 
         // Off by default (plain physics: no collision response). When on, after contacts each step a
-        // non-kinematic body's solid colliders are pushed out of static (body-less) solid colliders
+        // body's solid colliders are pushed out of static (body-less) solid colliders
         // along the shortest axis, and its velocity into that face is removed, so a body can stand
         // on a floor.
         public static bool SolidColliders { get; set; }

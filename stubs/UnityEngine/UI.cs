@@ -7,29 +7,8 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
-        private static Material defaultMaterial;
-
-        static Graphic()
-        {
-            EngineHost.Resetting += () => defaultMaterial = null;
-        }
-
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private Material m_Material;
-
-        // The material shared by every Graphic that has none of its own.
-        public static Material defaultGraphicMaterial
-        {
-            get
-            {
-                if (defaultMaterial == null)
-                {
-                    defaultMaterial = new Material(Shader.Find("UI/Default"));
-                    defaultMaterial.name = "Default UI Material";
-                }
-                return defaultMaterial;
-            }
-        }
 
         public Color color
         {
@@ -37,10 +16,10 @@ namespace UnityEngine.UI
             set { m_Color = value; }
         }
 
-        // Its own material if set, else the shared default one.
+        // Its own material (none unless set).
         public Material material
         {
-            get { return m_Material != null ? m_Material : defaultGraphicMaterial; }
+            get { return m_Material; }
             set { m_Material = value; }
         }
     }

@@ -145,20 +145,9 @@ namespace UnityEngine
             return (T)EngineHost.Clone(original, parent, true, true, position, rotation);
         }
 
-        // The first live component (or GameObject) of type T on an active scene object.
+        // The first live component of type T on an active scene object.
         public static T FindObjectOfType<T>() where T : Object
         {
-            if (typeof(GameObject).IsAssignableFrom(typeof(T)))
-            {
-                foreach (GameObject go in EngineHost.LiveGameObjects())
-                {
-                    if (go.activeInHierarchy)
-                    {
-                        return go as T;
-                    }
-                }
-                return null;
-            }
             foreach (Component c in EngineHost.Live<Component>())
             {
                 T found = c as T;
