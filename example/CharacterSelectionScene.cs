@@ -21,17 +21,7 @@ public static class CharacterSelectionScene
 
     public static Content Content { get; private set; }
 
-    /// <summary>
-    /// The persistent services: the ones kept from MainMenu, or made by this build when it is the
-    /// first scene loaded.
-    /// </summary>
-    public static PlayServices PlayServices { get; private set; }
-    public static PlayerProgressController Progress { get; private set; }
-    public static PurchaseHandler PurchaseHandler { get; private set; }
-    public static AppsFlyerUtils AppsFlyerUtils { get; private set; }
-
     public static BGMController Music { get; private set; }
-    public static GameControllerSingletone GameController { get; private set; }
     public static CharacterSelectionController Controller { get; private set; }
     public static AudioSource ConveyorSource { get; private set; }
     public static AudioClip[] ConveyorSounds { get; private set; }
@@ -42,7 +32,6 @@ public static class CharacterSelectionScene
     /// </summary>
     public static CharacterSwitcher[] Switchers { get; private set; }
     public static Transform Convey { get; private set; }
-    public static Camera Camera { get; private set; }
 
     /// <summary>
     /// Instantiated over the middle character when one is bought (OneTimeEffect: gone after 1 s).
@@ -52,7 +41,6 @@ public static class CharacterSelectionScene
     public static GameObject CharacterSelectScreen { get; private set; }
     public static GameObject MiddleButtonHolder { get; private set; }
     public static GameObject InfoPanel { get; private set; }
-    public static Image InfoPanelImage { get; private set; }
     public static Coins TotalCoins { get; private set; }
 
     public static GameObject BuyCharacterDialog { get; private set; }
@@ -74,14 +62,6 @@ public static class CharacterSelectionScene
     /// IAPStoreController.
     /// </summary>
     public static Dictionary<string, Button> Buttons { get; private set; }
-
-    /// <summary>
-    /// The scene's texts, in creation order (the program prints the active ones).
-    /// </summary>
-    public static List<Text> Texts
-    {
-        get { return Placeholders.Texts; }
-    }
 
     /// <summary>
     /// The coin packs the shop offers (PurchaseHandler's coins_purchase amounts).
@@ -110,13 +90,9 @@ public static class CharacterSelectionScene
         // Persistent services first (made only when not kept from MainMenu): PlayServices, then
         // PlayerProgressController (its Start reads PlayServices), PurchaseHandler, AppsFlyer.
         MainMenuScene.BuildServices();
-        PlayServices = MainMenuScene.PlayServices;
-        Progress = MainMenuScene.Progress;
-        PurchaseHandler = MainMenuScene.PurchaseHandler;
-        AppsFlyerUtils = MainMenuScene.AppsFlyerUtils;
 
         Music = BuildMusic();
-        GameController = BuildGameController();
+        BuildGameController();
 
         BuildCamera();
         BuildBuyEffect();
@@ -170,7 +146,6 @@ public static class CharacterSelectionScene
     {
         GameObject go = Placeholders.Make("Main Camera", null, new Vector3(0f, 3f, -12f), typeof(Camera));
         go.tag = "MainCamera";
-        Camera = go.GetComponent<Camera>();
     }
 
     /// <summary>
@@ -321,7 +296,7 @@ public static class CharacterSelectionScene
 
         // Shown by the controller while the middle character has an info sprite.
         InfoPanel = Placeholders.Make("InfoPanel", screen);
-        InfoPanelImage = InfoPanel.AddComponent<Image>();
+        InfoPanel.AddComponent<Image>();
         InfoPanel.SetActive(false);
         Controller.infoPanel = InfoPanel;
 

@@ -4,8 +4,7 @@
 //
 // Assets persist across scene loads in Unity, so the content is made once and kept (quest progress
 // held in the BasicQuest assets survives a scene reload, as in Unity). It is made anew when it is
-// first asked for and after its assets were destroyed (EngineHost.Reset destroys the prefabs), or
-// after Invalidate.
+// first asked for and after its assets were destroyed (EngineHost.Reset destroys the prefabs).
 using System.Collections.Generic;
 using Damage;
 using ObjectPooling;
@@ -27,20 +26,11 @@ public class Content
         return cached;
     }
 
-    /// <summary>
-    /// Forgets the kept content, so the next Get makes it anew.
-    /// </summary>
-    public static void Invalidate()
-    {
-        cached = null;
-    }
-
     // ------------------------------------------------------------------------ art
 
     public Material DefaultMaterial;
     public Material ProductMaterial;
     public Material LockedMaterial;
-    public Material ShadowMaterial;
 
     public Mesh CubeMesh;
     public Mesh SphereMesh;
@@ -98,8 +88,6 @@ public class Content
 
     // ------------------------------------------------------------------------ levels
 
-    public Pattern[] Patterns;
-    public Stage[] Stages;
     public GameLoopContainer GameLoops;
 
     // ------------------------------------------------------------------------ quests and tutorial
@@ -160,7 +148,6 @@ public class Content
         DefaultMaterial = Placeholders.Material("Default");
         ProductMaterial = Placeholders.Material("Products");
         LockedMaterial = Placeholders.Material("Locked", Color.black);
-        ShadowMaterial = Placeholders.Material("Shadow", Color.black);
 
         CubeMesh = Placeholders.BoxMesh("Cube", Vector3.one);
         SphereMesh = Placeholders.BoxMesh("Sphere", Vector3.one);
@@ -406,8 +393,6 @@ public class Content
         goal.Add(Place(CoinPrefab, 2), 0f, 1f, 0f);
         goal.Add(Place(StarPrefab, 2), 10f, 1.5f, 0f);
 
-        Patterns = new Pattern[] { coinsMiddle, coinsZigzag, gapMiddle, slalom, jump, goal };
-
         // Pattern groups and stages.
         PatternGroup coinsGroup = MakeGroup("Coins", false, coinsMiddle, coinsZigzag);
         PatternGroup obstaclesGroup = MakeGroup("Obstacles", false, gapMiddle, slalom);
@@ -419,8 +404,6 @@ public class Content
         Stage jumps = MakeStage("Jumps", 1, 2, jumpGroup);
         Stage mixed = MakeStage("Mixed", 2, 4, obstaclesGroup, jumpGroup);
         Stage finish = MakeStage("Finish", 1, 1, goalGroup);
-
-        Stages = new Stage[] { warmup, obstacles, jumps, mixed, finish };
 
         GameLoopContainer.World supermarket = new GameLoopContainer.World();
         supermarket.name = "Supermarket";

@@ -42,7 +42,6 @@ public static class MainMenuScene
 
     public static SoundsQueue Sounds { get; private set; }
     public static BGMController Music { get; private set; }
-    public static SpawnPoolsController SpawnPools { get; private set; }
     public static GameControllerSingletone GameController { get; private set; }
     public static GameLoopGenerator Generator { get; private set; }
     public static Transform SpawnLinesHolder { get; private set; }
@@ -51,7 +50,6 @@ public static class MainMenuScene
     public static ShelfFiller ShelfFiller { get; private set; }
     public static Floor Floor { get; private set; }
 
-    public static Camera Camera { get; private set; }
     public static CameraController CameraController { get; private set; }
 
     public static CharacterSwitcher Player { get; private set; }
@@ -127,7 +125,7 @@ public static class MainMenuScene
         // references are filled in below as the objects they point at are made.
         Sounds = BuildSoundsQueue();
         Music = BuildMusic();
-        SpawnPools = BuildSpawnPools();
+        BuildSpawnPools();
         GameController = Placeholders.Make("GameController", null, typeof(GameControllerSingletone)).GetComponent<GameControllerSingletone>();
 
         // The generator's Start switches to the saved world (shelves, floor, tint, music, level).
@@ -334,7 +332,6 @@ public static class MainMenuScene
         go.tag = "MainCamera";
         go.transform.position = menu.position;
         go.transform.rotation = menu.rotation;
-        Camera = go.GetComponent<Camera>();
         CameraController = go.AddComponent<CameraController>();
         CameraController.cams = new Transform[] { menu, play, gameOver };
         CameraController.camSwitchDuration = 0.5f;
