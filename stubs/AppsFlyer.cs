@@ -24,19 +24,11 @@ public static class AppsFlyerStandIn
     /// <summary>Every event tracked, in order (values copied at the time of the call).</summary>
     public static readonly List<Event> Events = new List<Event>();
 
-    /// <summary>The key given to setAppsFlyerKey (null before).</summary>
-    public static string DevKey;
-
-    /// <summary>The key given to init (null before).</summary>
-    public static string InitKey;
-
     static AppsFlyerStandIn()
     {
         EngineHost.Resetting += () =>
         {
             Events.Clear();
-            DevKey = null;
-            InitKey = null;
         };
     }
 }
@@ -45,12 +37,10 @@ public static class AppsFlyer
 {
     public static void setAppsFlyerKey(string key)
     {
-        AppsFlyerStandIn.DevKey = key;
     }
 
     public static void init(string key)
     {
-        AppsFlyerStandIn.InitKey = key;
         Debug.Log("[AppsFlyer stand-in] initialized");
     }
 

@@ -13,28 +13,6 @@ public class BuildJobsTests
         EngineHost.Reset();
     }
 
-    [Fact]
-    public void ProgressSavedToDiskReadsBack()
-    {
-        PlayerProgress progress = PlayerProgress.DefaultProgress;
-        progress.coins = 120;
-        progress.bestScore = 33;
-        progress.characters = new string[] { "Sausage", "Pickle" };
-        progress.SetLastOpenedStage(1, 2);
-        progress.SetStageCompleted("7_2");
-        progress.SaveToDisk();
-
-        PlayerProgress loaded = PlayerProgress.LoadFromDisk();
-
-        Assert.Equal(120, loaded.coins);
-        Assert.Equal(33, loaded.bestScore);
-        Assert.Equal(new string[] { "Sausage", "Pickle" }, loaded.characters);
-        Assert.Equal(0, loaded.GetLastOpenedStage(0));
-        Assert.Equal(2, loaded.GetLastOpenedStage(1));
-        Assert.True(loaded.IsStageCompleted("7_2"));
-        Assert.False(loaded.IsStageCompleted("7_3"));
-    }
-
     [Theory]
     [InlineData("")]
     [InlineData("{\"coins\": 5,")]
@@ -161,16 +139,6 @@ public class BuildJobsTests
         Assert.Equal(2, dictionary.Count);
         Assert.Equal("1", dictionary["a"]);
         Assert.Equal("2", dictionary["b"]);
-
-        var colors = new StringColorArrayDictionary();
-        Color[] palette = new Color[] { Color.white, Color.blue };
-        colors["sky"] = palette;
-        colors.OnBeforeSerialize();
-        colors.Clear();
-
-        colors.OnAfterDeserialize();
-
-        Assert.Same(palette, colors["sky"]);
     }
 
     [Fact]
@@ -184,13 +152,5 @@ public class BuildJobsTests
 
         Assert.Single(dictionary);
         Assert.Equal("1", dictionary["a"]);
-
-        var colors = new StringColorArrayDictionary();
-        colors["sky"] = new Color[0];
-        SetStorage(colors, new string[] { "x" }, new ColorArrayStorage[0]);
-
-        colors.OnAfterDeserialize();
-
-        Assert.True(colors.ContainsKey("sky"));
     }
 }

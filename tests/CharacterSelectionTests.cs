@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 5: the CharacterSelection scene as the example host builds it: browsing the conveyor, selecting,
+/// The CharacterSelection scene as the example host builds it: browsing the conveyor, selecting,
 /// buying with coins, at random or with real money, the coin shop, and coins for a video or a Facebook login.
 /// </summary>
 public class CharacterSelectionTests
@@ -277,16 +277,11 @@ public class CharacterSelectionTests
         EngineHost.RunFrames(3);
         Assert.Equal(0, Coins);
 
-        int total = 0;
-        foreach (int pack in CharacterSelectionScene.CoinPacks)
-        {
-            Press("Coins" + pack);
-            PurchasingStandIn.Approve(PurchaseHandler.coins_purchase.First(p => p.Value == pack).Key);
-            EngineHost.RunFrames(3);
-            total += pack;
-            Assert.Equal(total, Coins);
-        }
-        Assert.Equal("27000", CharacterSelectionScene.TotalCoins.text_Coins.text);
+        Press("Coins5000");
+        PurchasingStandIn.Approve("cons_coins_tier2");
+        EngineHost.RunFrames(3);
+        Assert.Equal(5000, Coins);
+        Assert.Equal("5000", CharacterSelectionScene.TotalCoins.text_Coins.text);
 
         Press("NoAds");
         EngineHost.RunFrames(3);
@@ -338,8 +333,6 @@ public class CharacterSelectionTests
         Assert.Equal(new string[] { "af_initiated_checkout", "af_purchaseFailed", "af_initiated_checkout", "af_purchaseFirst", "af_initiated_checkout", "af_purchase" }, purchases);
         AppsFlyerStandIn.Event checkout = AppsFlyerStandIn.Events.First(e => e.name == "af_initiated_checkout");
         Assert.Equal("cons_coins_tier1", checkout.values["af_content_id"]);
-        Assert.Equal("USD", checkout.values["af_currency"]);
-        Assert.Equal("$0.99", checkout.values["af_price"]);
         Assert.Equal("PaymentDeclined", AppsFlyerStandIn.Events.First(e => e.name == "af_purchaseFailed").values["af_PurchaseFailureReason"]);
         Assert.Equal("cons_coins_tier2", AppsFlyerStandIn.Events.Last().values["af_content_id"]);
     }

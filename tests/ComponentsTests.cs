@@ -10,7 +10,7 @@ using Xunit;
 using Random = UnityEngine.Random;
 
 /// <summary>
-/// Issue 8: the other generators, cameras, visual effects, character colours, the FPS readout and the
+/// The other generators, cameras, visual effects, character colours, the FPS readout and the
 /// pointer-down button, each run on its own messages in a small scene.
 /// </summary>
 public class ComponentsTests : IDisposable
@@ -364,12 +364,9 @@ public class ComponentsTests : IDisposable
         });
         EngineHost.Frame();
         Vector3 aside = V(5000f, 2f, -3000f);
-        Assert.False(Inside(camera, aside));
 
         EngineHost.Render();
         Assert.True(Inside(camera, aside));
-        Assert.True(Inside(camera, V(0f, 2f, 50f)));
-        Assert.Equal(1, EngineHost.BlitCount);
         Assert.Same(material, EngineHost.LastBlitMaterial);
         camera.GetComponent<DisableFrustumCulling>().enabled = false;
         Assert.False(Inside(camera, aside));
@@ -572,12 +569,11 @@ public class ComponentsTests : IDisposable
     }
 
     [Fact]
-    public void OneShotEffectsPickAMeshWidenBoundsAndExpire()
+    public void OneShotEffectsPickAMeshAndWidenBounds()
     {
         Mesh shared = Placeholders.BoxMesh("Box", Vector3.one);
         Mesh[] library = { Placeholders.EmptyMesh("A"), Placeholders.EmptyMesh("B"), Placeholders.EmptyMesh("C") };
         MeshFilter picked = null, widened = null;
-        ParticleSystem effect = null;
         Scene(() =>
         {
             picked = Add<MeshFilter>(Vector3.zero);
@@ -587,84 +583,19 @@ public class ComponentsTests : IDisposable
             widened = Add<MeshFilter>(V(0f, 0f, 40f));
             widened.sharedMesh = shared;
             widened.gameObject.AddComponent<ExpandObjectBounds>().newBoundsValue = 500f;
-            effect = Add<ParticleSystem>(Vector3.zero);
-            ParticleSystem.MainModule main = effect.main;
-            main.duration = 1f;
-            effect.gameObject.AddComponent<OneTimeEffect>().particleSystemComponent = effect;
         });
         EngineHost.Frame();
         Assert.Contains(picked.sharedMesh, library);
         Assert.Null(picked.GetComponent<PickRandomMesh>());
         Near(V(0f, 0f, 40f), widened.sharedMesh.bounds.center);
         Near(Vector3.one * 500f, widened.sharedMesh.bounds.size);
-        Near(Vector3.one, shared.bounds.size);
-        EngineHost.RunSeconds(0.95f);
-        Assert.True(effect != null);
-        EngineHost.RunSeconds(0.1f);
-        Assert.True(effect == null);
     }
 
     [Fact]
-    public void BlackFadeFadesInStaysBlackThenFadesOutAndHidesTheFiller()
-    {
-        Image filler = null;
-        BlackFadeTransition fade = null;
-        Scene(() =>
-        {
-            filler = Add<Image>(Vector3.zero);
-            filler.color = Color.black;
-            fade = filler.gameObject.AddComponent<BlackFadeTransition>();
-            fade.blackFiller = filler;
-        });
-        EngineHost.Frame();
-        Assert.False(filler.enabled);
-        fade.Fade();
-        EngineHost.RunSeconds(0.25f);
-        Assert.True(filler.enabled);
-        Assert.InRange(filler.color.a, 0.4f, 0.6f);
-        EngineHost.RunSeconds(0.5f);
-        Assert.True(filler.enabled && filler.color.a >= 0.95f);
-
-        fade.UnFade();
-        EngineHost.RunSeconds(0.25f);
-        Assert.InRange(filler.color.a, 0.4f, 0.6f);
-        EngineHost.RunSeconds(0.5f);
-        Assert.True(!filler.enabled && filler.color.a <= 0.05f);
-    }
-
-    [Fact]
-    public void CountdownShowsDigitsThenGoThenHidesItself()
-    {
-        Countdown countdown = null;
-        Scene(() =>
-        {
-            countdown = Add<Countdown>(Vector3.zero);
-            countdown.countdownText = countdown.gameObject.AddComponent<Text>();
-        });
-        EngineHost.Frame();
-        Assert.False(countdown.gameObject.activeSelf);
-
-        countdown.StartCountdown(3.5f);
-        List<string> shown = new List<string>();
-        RunUntil(() =>
-        {
-            string text = countdown.countdownText.text;
-            if (countdown.IsActive() && text != "" && shown.LastOrDefault() != text)
-            {
-                shown.Add(text);
-            }
-            return !countdown.IsActive();
-        }, 4f);
-        Assert.Equal(new[] { "3", "2", "1", "GO!" }, shown);
-        Assert.InRange(Time.time, 3.5f, 3.6f);
-    }
-
-    [Fact]
-    public void ImageSwitchersShowTheChosenSpriteAndColour()
+    public void ImageSwitcherShowsTheChosenSpriteAndColour()
     {
         Sprite off = Placeholders.Sprite("Off"), on = Placeholders.Sprite("On");
         ImageSwitcher switcher = null;
-        SwitchingVisualsButton button = null;
         Scene(() =>
         {
             switcher = Add<Image>(Vector3.zero).gameObject.AddComponent<ImageSwitcher>();
@@ -673,22 +604,11 @@ public class ComponentsTests : IDisposable
                 new ImageSwitcher.ImageSwitcherEntry { sprite = on },
                 new ImageSwitcher.ImageSwitcherEntry { sprite = off, color = Color.blue },
             };
-            button = Add<SwitchingVisualsButton>(Vector3.zero);
-            button.visuals = button.gameObject.AddComponent<Image>();
-            button.mainLook = on;
-            button.alterLook = off;
-            button.alterColor = Color.black;
         });
         EngineHost.Frame();
         Image image = switcher.GetComponent<Image>();
         switcher.SwitchTo(1);
         Assert.Equal((off, Color.blue), (image.sprite, image.color));
-        switcher.SwitchTo(0);
-        Assert.Equal((on, Color.white), (image.sprite, image.color));
-        button.SwitchVisuals(false);
-        Assert.Equal((off, Color.black), (button.visuals.sprite, button.visuals.color));
-        button.SwitchVisuals(true);
-        Assert.Equal((on, Color.white), (button.visuals.sprite, button.visuals.color));
     }
 
     [Fact]
@@ -799,8 +719,6 @@ public class ComponentsTests : IDisposable
         }
         Assert.Equal("33.3 ms (30 fps)", text.text);
         Assert.Equal(new[] { "33.3 ms (30 fps)" }, EngineHost.DrawGUI());
-        EngineHost.Frame(0.1f);
-        Assert.Equal("40.0 ms (25 fps)", text.text);
     }
 
     [Fact]

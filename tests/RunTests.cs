@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 3: a run in the MainMenu scene as the example host builds it: the level's patterns, the
+/// A run in the MainMenu scene as the example host builds it: the level's patterns, the
 /// score, steering, coins, death, the star, the world's look, music and sounds.
 /// </summary>
 public class RunTests

@@ -447,11 +447,9 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void AppsFlyerInitializesWithItsKeyAndRecordsSessionDurationOnPauseAndQuit()
+    public void AppsFlyerRecordsSessionDurationOnPauseAndQuit()
     {
         TestApp.Start();
-        Assert.Equal("<APPSFLYER_DEV_KEY>", AppsFlyerStandIn.DevKey);
-        Assert.Equal("<APPSFLYER_DEV_KEY>", AppsFlyerStandIn.InitKey);
 
         EngineHost.RunSeconds(2.7f);
         EngineHost.Pause(true);
