@@ -31,14 +31,16 @@ public class AppsFlyerUtils : MonoBehaviour
 
     private void OnApplicationFocus(bool hasFocus)
     {
+        // Losing focus and pausing both come when the app goes to the background; only the first
+        // sends the session.
+        if (!hasFocus && !isPaused) SendStats_PlaySessionDuration();
         isPaused = !hasFocus;
-        if (isPaused) SendStats_PlaySessionDuration();
     }
 
     private void OnApplicationPause(bool pauseStatus)
     {
+        if (pauseStatus && !isPaused) SendStats_PlaySessionDuration();
         isPaused = pauseStatus;
-        if (isPaused) SendStats_PlaySessionDuration();
     }
 
     private void OnApplicationQuit()

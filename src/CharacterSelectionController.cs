@@ -231,6 +231,10 @@ public class CharacterSelectionController : MonoBehaviour {
 
 	public void forceSwitchCharacter(int sign)
 	{
+		// Ignored while a slide or an in-app purchase runs, as in Update.
+		if(switchToNextCharacterCoroutine != null || switchToRandomCharacterCoroutine != null || PurchaseHandler.Instance.IsPurchaseInProgress())
+			return;
+
 		if(source != null)
 		{
 			source.clip = conveyorSounds[UnityEngine.Random.Range(0, conveyorSounds.Length)];
@@ -612,9 +616,8 @@ public class CharacterSelectionController : MonoBehaviour {
 
 		PlayServices.Instance.AuthenticateInFacebook();
 		
-		// Waits until the login flow reports active before checking; the button returns if login
-		// failed.
-		while(!PlayServices.Instance.IsFacebookAuthenticationActive())
+		// Waits until the login flow has ended; the button returns if login failed.
+		while(PlayServices.Instance.IsFacebookAuthenticationActive())
 			yield return null;
 
 		if(!PlayServices.Instance.IsAuthenticatedInFacebook())

@@ -83,5 +83,12 @@ public class CharacterSwitcher : MonoBehaviour
                 }
             };
         }
+        else if (player != null && player.onDamageInvoke != null)
+        {
+            // A skin without an extra life takes back the previous skin's handler and second life.
+            player.onDamageInvoke = null;
+            player.maxHealth = 1;
+            player.Health = 1;
+        }
     }
 }

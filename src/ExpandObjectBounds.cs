@@ -10,7 +10,8 @@ public class ExpandObjectBounds : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        Bounds newBounds = new Bounds(transform.position, Vector3.one * newBoundsValue);
+        // Mesh bounds are in the object's local space, so the centre is its origin.
+        Bounds newBounds = new Bounds(Vector3.zero, Vector3.one * newBoundsValue);
         // Reading .mesh makes an instance copy, so the shared mesh keeps its bounds.
         GetComponent<MeshFilter>().mesh.bounds = newBounds;
     }

@@ -237,8 +237,8 @@ public class GameLoopGenerator : MonoBehaviour
         patternSpawnCounter.TryGetValue(stage, out int[][] stageSpawnCounter);
 
         int firstNonNullPatternId;
-        for (firstNonNullPatternId = 0; patternGroup.patterns[firstNonNullPatternId].pattern == null && firstNonNullPatternId < patternGroup.patterns.Length; firstNonNullPatternId++) ;
-        if (patternGroup.patterns[firstNonNullPatternId].pattern != null)
+        for (firstNonNullPatternId = 0; firstNonNullPatternId < patternGroup.patterns.Length && patternGroup.patterns[firstNonNullPatternId].pattern == null; firstNonNullPatternId++) ;
+        if (firstNonNullPatternId < patternGroup.patterns.Length)
         {
             int minSpawnedPatternId = firstNonNullPatternId;
             // The first pass finds the lowest count among non-null patterns. The second pass
@@ -282,7 +282,7 @@ public class GameLoopGenerator : MonoBehaviour
                 selectedPatternId = i;
                 // Null slots in a strict-order group are skipped, and each skipped slot counts
                 // toward the length.
-                while (patternGroup.patterns[selectedPatternId].pattern == null && i < length)
+                while (i < length && patternGroup.patterns[selectedPatternId].pattern == null)
                 {
                     selectedPatternId++;
                     i++;
@@ -292,6 +292,10 @@ public class GameLoopGenerator : MonoBehaviour
             {
                 selectedPatternId = GetWeightedRandomPatternId(stage, selectedGroupId);
             }
+            // No pattern left to play (trailing null slots, or a group of null slots) ends the
+            // stage.
+            if (selectedPatternId < 0 || selectedPatternId >= patternGroup.patterns.Length)
+                break;
 
             PatternGroup.PatternInfo patternInfo = patternGroup.patterns[selectedPatternId];
             // Counting the spawn here feeds the least-used selection in

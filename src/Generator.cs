@@ -247,8 +247,8 @@ public class Generator : MonoBehaviour
 				{
 					case ObstacleAnchor.Left:
 						// The lane range is narrowed by the obstacle width so a multi-lane
-						// obstacle stays within the spawn lines.
-						maxLineIndex -= obstacleInfo.width;
+						// obstacle stays within the spawn lines; its anchor lane is one of them.
+						maxLineIndex -= obstacleInfo.width - 1;
 						break;
 					case ObstacleAnchor.Middle:
 						int leftRightOffset = obstacleInfo.width / 2;
@@ -256,7 +256,7 @@ public class Generator : MonoBehaviour
 						maxLineIndex -= leftRightOffset;
 						break;
 					case ObstacleAnchor.Right:
-						minLineIndex += obstacleInfo.width;
+						minLineIndex += obstacleInfo.width - 1;
 						break;
 				}
 

@@ -49,6 +49,7 @@ public class PlayServices : MonoBehaviour
     private IEnumerator _shareResultsDelayedCoroutine;
     [Space(10)]
     public int coinsForFacebookAmount = 200;
+    private static readonly string playerPrefs_FacebookCoinsGiven = "FacebookCoinsGiven";
     private string _imgurClientId = "000000000000000";
     public string imageUploadURL = "https://api.imgur.com/3/image.xml";
     private string _shareContentLink = "https://play.google.com/store/apps/details?id=com.BelviVio.Fruits";
@@ -502,11 +503,17 @@ public class PlayServices : MonoBehaviour
                 Debug.Log(perm);
             }
 
-            GameControllerSingletone.Instance.GiveCoins(coinsForFacebookAmount);
+            // The login bonus is given once, not again after a logout and a new login.
+            if (PlayerPrefs.GetInt(playerPrefs_FacebookCoinsGiven, 0) == 0)
+            {
+                GameControllerSingletone.Instance.GiveCoins(coinsForFacebookAmount);
+                PlayerPrefs.SetInt(playerPrefs_FacebookCoinsGiven, 1);
+            }
 
+            // Logged in, so the coins-for-login offer is hidden.
             CharacterSelectionController charSelection = FindObjectOfType<CharacterSelectionController>();
             if (charSelection != null)
-                charSelection.coinsForFacebookButton.SetActive(true);
+                charSelection.coinsForFacebookButton.SetActive(false);
 
         }
         else
@@ -575,6 +582,7 @@ public class PlayServices : MonoBehaviour
         tex.Apply();
 
         byte[] screenshot = tex.EncodeToPNG();
+        Destroy(tex);
 
         // UPLOAD TO IMGUR
         WWWForm wwwForm = new WWWForm();

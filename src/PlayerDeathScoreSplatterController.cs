@@ -46,7 +46,7 @@ public class PlayerDeathScoreSplatterController : MonoBehaviour
 
         transform.LookAt(target.position);
 
-        lastTargetPos = TargetPosWithOffset();
+        lastTargetPos = targetPos;
 
         // The flight ends at 95% because lerpFactor only approaches 1 slowly near the end.
         if (lerpFactor > 0.95f)

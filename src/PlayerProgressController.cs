@@ -143,6 +143,15 @@ public class PlayerProgress
         this.bestScore = bestScore;
         this.totalPlayTime = playTime;
         this.characters = characters.ToArray();
+
+        // Each world keeps the further of the two last opened stages; completed stages are joined.
+        for (int worldId = 0; worldId < other.lastOpenedStages.Count; worldId++)
+        {
+            if (other.lastOpenedStages[worldId] > GetLastOpenedStage(worldId))
+                SetLastOpenedStage(worldId, other.lastOpenedStages[worldId]);
+        }
+        foreach (string stageName in other.completedStages)
+            SetStageCompleted(stageName);
     }
 
     public int TotalWorth()

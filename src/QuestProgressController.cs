@@ -16,7 +16,7 @@ public class QuestProgressController : MonoBehaviour
 	public string text { get{return getText();} set { setText(value);} }
 	public float progress { get{return getProgress();} set { setProgress(value);} }
 	public void onSliderChange(){
-        progressBar.value=currentProgress;
+        progressBar.value=progressBar.minValue + (progressBar.maxValue - progressBar.minValue)*currentProgress;
     }
 	private string getText()
 	{
@@ -30,14 +30,14 @@ public class QuestProgressController : MonoBehaviour
 
 	private float getProgress()
 	{
-		return (progressBar.value - progressBar.minValue)/progressBar.maxValue;
+		return (progressBar.value - progressBar.minValue)/(progressBar.maxValue - progressBar.minValue);
 	}
 	
 	private void setProgress( float value )
 	{
         currentProgress = value;
         // Example: with a range of 0 to 100, a value of 0.25 puts the slider at 25.
-        progressBar.value=(progressBar.maxValue - progressBar.minValue)*value;
+        progressBar.value=progressBar.minValue + (progressBar.maxValue - progressBar.minValue)*value;
 
 
 	}

@@ -23,7 +23,7 @@ public class RollingObject : MonoBehaviour
     private void OnEnable()
     {
         // Objects facing under 90 degrees roll toward +X and the rest toward -X; the second case
-        // makes rightX smaller than leftX.
+        // starts at the right end.
         if (transform.rotation.eulerAngles.y < 90f)
         {
             leftX = transform.position.x;
@@ -32,17 +32,15 @@ public class RollingObject : MonoBehaviour
         }
         else
         {
-            leftX = transform.position.x;
-            rightX = transform.position.x - rollAmount;
+            leftX = transform.position.x - rollAmount;
+            rightX = transform.position.x;
             middleX = transform.position.x - 0.5f * rollAmount;
         }
     }
 
     private void Update()
     {
-        // Uses the fixed timestep even though this runs in Update, so the motion ignores the
-        // actual frame length.
-        float dt = Time.fixedDeltaTime;
+        float dt = Time.deltaTime;
 
         switch (rollType)
         {
@@ -51,12 +49,12 @@ public class RollingObject : MonoBehaviour
                 {
                     // Speed flips sign at each end, and the magnitude stays constant between the
                     // ends.
-                    horizontalSpeed = -Mathf.Sqrt(rollAmount / rollTime);
+                    horizontalSpeed = -rollAmount / rollTime;
                     direction = -1f;
                 }
                 if (transform.position.x <= leftX)
                 {
-                    horizontalSpeed = Mathf.Sqrt(rollAmount / rollTime);
+                    horizontalSpeed = rollAmount / rollTime;
                     direction = 1f;
                 }
                 break;
@@ -88,7 +86,7 @@ public class RollingObject : MonoBehaviour
 
         transform.position += Vector3.right * (horizontalSpeed * dt);
 
-        // Turns by distance over circumference scaled by lossyScale.x and radiusMultiplier.
-        transform.Rotate(Vector3.forward, horizontalSpeed * dt * (1 / ((2 * Mathf.PI) * transform.lossyScale.x * radiusMultiplier)));
+        // Turns 360 degrees per circumference travelled, scaled by lossyScale.x and radiusMultiplier.
+        transform.Rotate(Vector3.forward, horizontalSpeed * dt * (360 / ((2 * Mathf.PI) * transform.lossyScale.x * radiusMultiplier)));
     }
 }

@@ -92,12 +92,13 @@ public class ShelfFiller : MonoBehaviour
 						batchList.Clear();
 					}
 
-					// One mesh is chosen per row, so every product in a row is the same.
-					Mesh rowMesh = subLibrary[UnityEngine.Random.Range(0, subLibrary.Length)];
+					// One mesh is chosen per row, so every product in a row is the same. With no mesh
+					// for this shelf type the row stays empty.
+					Mesh rowMesh = subLibrary.Length > 0 ? subLibrary[UnityEngine.Random.Range(0, subLibrary.Length)] : null;
 					foreach (Transform child in row)
 					{
 						// Only children whose names contain FrontPoint receive a product.
-						if (child.gameObject.name.Contains("FrontPoint"))
+						if (rowMesh != null && child.gameObject.name.Contains("FrontPoint"))
 						{
 							// Example: with a fillRate of 0.7, about 70% of the points are filled.
 							if (UnityEngine.Random.value < fillRate)

@@ -36,14 +36,13 @@ public class Star : MonoBehaviour
             for (int i = 0; i < spawnOnPickUp.Length; i++)
                 Instantiate(spawnOnPickUp[i], transform.position, Quaternion.identity);
 
-            // Destroy happens at the end of the frame, so the sound below still starts, although
-            // it stops when the object is removed.
             Destroy(gameObject);
 
+            // Played from a temporary object at the source's volume, as this object and its
+            // source are removed at the end of the frame.
             if (source != null && sound != null)
             {
-                source.clip = sound;
-                source.Play();
+                AudioSource.PlayClipAtPoint(sound, transform.position, source.volume);
             }
         }
     }

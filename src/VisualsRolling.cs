@@ -22,6 +22,7 @@ public class VisualsRolling : MonoBehaviour
     void Start()
     {
         lastPos = transform.position;
+        defaultY = transform.position.y;
     }
 
     // Update is called once per frame
@@ -36,7 +37,7 @@ public class VisualsRolling : MonoBehaviour
         Vector3 rotationAxis;
         if (sidewaysRollEnabled)
         {
-            rotationAxis = Vector3.Cross(delta, Vector3.up);
+            rotationAxis = Vector3.Cross(Vector3.up, delta);
         }
         else
         {
@@ -46,21 +47,21 @@ public class VisualsRolling : MonoBehaviour
         float angle;
         if (bounce<0.001f)
         {
-            // Degrees rolled equal distance over circumference times 360; 57.29578 is 180/π. With
-            // radius 1 and 0.5 travelled, about 4.6 degrees.
-            angle = 57.29578f*(delta.z/(2*Mathf.PI*forwardRollingRadius));
+            // Degrees rolled equal distance over circumference times 360. With radius 1 and 0.5
+            // travelled, about 28.6 degrees.
+            angle = 360f*(delta.z/(2*Mathf.PI*forwardRollingRadius));
         }
         else
         {
             // A bouncing object rolls as if its radius grew by an eighth of bounce.
-            angle = 57.29578f*(delta.z/(2*Mathf.PI*(forwardRollingRadius+0.25f*0.5f*bounce)));
+            angle = 360f*(delta.z/(2*Mathf.PI*(forwardRollingRadius+0.25f*0.5f*bounce)));
         }
 
         // The angle wraps at 720 degrees; since |sin| has a 180-degree period, the bob stays
         // continuous.
         angleTotal = (angleTotal + angle) % (360*2);
         visuals.RotateAround(hitbox.bounds.center, rotationAxis, angle);
-        // defaultY is never assigned, so the bob is measured from y = 0.
+        // The bob is measured from the height the object started at.
         transform.position = new Vector3(transform.position.x, defaultY + 0.5f*bounce*Mathf.Abs(Mathf.Sin(Mathf.Deg2Rad*angleTotal)), transform.position.z);
 
         lastPos = transform.position;

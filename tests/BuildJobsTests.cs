@@ -104,13 +104,15 @@ public class BuildJobsTests
         Assert.Same(box, boxInstance.spawnPool.prefab);
         Assert.Equal(2, controller.GetComponentsInChildren<SpawnPool>().Length);
 
-        // A known name with another prefab finds no pool of its own.
-        Assert.Null(SpawnPoolsController.Instance.SpawnPooledObject(sameName));
-        Assert.Contains(EngineHost.Log, line => line.Contains("Couldn't find"));
+        // A known name with another prefab gets a pool of its own.
+        Assert.Same(sameName, SpawnPoolsController.Instance.SpawnPooledObject(sameName).spawnPool.prefab);
+        Assert.Equal(3, controller.GetComponentsInChildren<SpawnPool>().Length);
 
         controller.lazySpawnPoolCreation = false;
         Assert.Null(SpawnPoolsController.Instance.SpawnPooledObject(crate));
-        Assert.Equal(2, controller.GetComponentsInChildren<SpawnPool>().Length);
+        Assert.Null(SpawnPoolsController.Instance.SpawnPooledObject(MakePrefab("Coin")));
+        Assert.Contains(EngineHost.Log, line => line.Contains("Couldn't find"));
+        Assert.Equal(3, controller.GetComponentsInChildren<SpawnPool>().Length);
     }
 
     static void SetStorage(object dictionary, object keys, object values)

@@ -110,7 +110,7 @@ public class CharacterSelectionTests
     // ------------------------------------------------------------------------ browse
 
     [Fact]
-    public void SwipePastFivePercentSlidesOneCharacterWrappingAtBothEnds()
+    public void SwipePastFivePercentOrAnArrowSlidesOneCharacterWrappingAtBothEnds()
     {
         Open();
         Assert.Equal("Sausage", MiddleName());
@@ -131,6 +131,12 @@ public class CharacterSelectionTests
 
         Drag(-0.04f * Screen.width);
         Assert.Equal("Tomato", MiddleName());
+
+        // A second arrow press while the slide runs is ignored.
+        Press("NextCharacter");
+        Press("NextCharacter");
+        EngineHost.RunSeconds(0.7f);
+        Assert.Equal("Watermelon", MiddleName());
     }
 
     [Fact]
@@ -395,18 +401,24 @@ public class CharacterSelectionTests
         Assert.Equal("200", Caption("CoinsForFacebook"));
 
         Press("CoinsForFacebook");
-        EngineHost.RunFrames(3);
-        Assert.Equal(200, Coins);
-
-        Press("CoinsForFacebook");
+        // Hidden while the login runs and once it has succeeded.
+        Assert.False(Shown("CoinsForFacebook"));
         EngineHost.RunFrames(3);
         Assert.Equal(200, Coins);
         Assert.False(Shown("CoinsForFacebook"));
-        Assert.Equal(1, FacebookStandIn.LoginAttempts);
 
         EngineHost.LoadScene(CharacterSelectionScene.SceneName);
         EngineHost.RunSeconds(0.2f);
         Assert.False(Shown("CoinsForFacebook"));
+
+        // A logout and a new login give nothing more.
+        PlayServices.Instance.LogoutFromFacebook();
+        EngineHost.LoadScene(CharacterSelectionScene.SceneName);
+        EngineHost.RunSeconds(0.2f);
+        Press("CoinsForFacebook");
+        EngineHost.RunFrames(3);
+        Assert.Equal(2, FacebookStandIn.LoginAttempts);
+        Assert.Equal(200, Coins);
     }
 
     [Fact]

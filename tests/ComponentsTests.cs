@@ -437,6 +437,7 @@ public class ComponentsTests : IDisposable
     {
         BouncingObject ball = null;
         RollingObject[] rollers = new RollingObject[3];
+        RollingObject backward = null;
         Scene(() =>
         {
             ball = Add<BouncingObject>(V(0f, 1f, 0f));
@@ -447,14 +448,27 @@ public class ComponentsTests : IDisposable
                 rollers[i].rollAmount = 2f;
                 rollers[i].rollType = (RollingObject.RollType)i;
             }
+            backward = Make(V(0f, 0f, 3f)).AddComponent<RollingObject>();
+            backward.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            backward.rollAmount = 2f;
+            backward.rollType = RollingObject.RollType.Linear;
         });
         List<float> heights = new List<float>();
+        List<float> backwardX = new List<float>();
         List<(int roller, float x, float step)> steps = new List<(int, float, float)>();
+        float halfwayX = 0f;
+        Vector3 halfwayUp = Vector3.zero;
         for (int frame = 0; frame < 600; frame++)
         {
             float[] before = rollers.Select(r => r.transform.position.x).ToArray();
             EngineHost.Frame();
             heights.Add(ball.transform.position.y);
+            backwardX.Add(backward.transform.position.x);
+            if (frame == 30)
+            {
+                halfwayX = rollers[0].transform.position.x;
+                halfwayUp = rollers[0].transform.up;
+            }
             for (int i = 0; i < 3; i++)
             {
                 steps.Add((i, rollers[i].transform.position.x, rollers[i].transform.position.x - before[i]));
@@ -482,6 +496,11 @@ public class ComponentsTests : IDisposable
         Assert.True(Mean(1, 1.3f, -1) > 1.4f * Mean(1, 0.3f, -1));
         Assert.True(Mean(2, 0.8f, 1) > 1.1f * Mean(2, 0.3f, 1));
         Assert.NotEqual(0f, rollers[2].transform.rotation.eulerAngles.z);
+        // Rolling without slipping: 360 degrees about z per circumference (2 pi at scale 1) travelled.
+        Near(Quaternion.AngleAxis(halfwayX * 360f / (2f * Mathf.PI), Vector3.forward) * Vector3.up, halfwayUp, 0.01f);
+        // Facing back, it rolls toward -x from where it stands and back.
+        Assert.InRange(backwardX.Min(), -2.1f, -1.9f);
+        Assert.InRange(backwardX.Max(), -0.1f, 0.1f);
     }
 
     [Fact]
@@ -525,6 +544,9 @@ public class ComponentsTests : IDisposable
         Assert.Equal(1f, arm.magnitude, 3);
         Assert.Equal(0f, arm.x, 4);
         Assert.True(arm.y > 0.01f, "rolled " + arm);
+        // Each physics step the world passes by 10 * 0.02, which rolls a radius 1 by 360 * 0.2 / 2 pi degrees.
+        double rolledSteps = Math.Acos(arm.z) * 180.0 / Math.PI / (360.0 * 0.2 / (2.0 * Math.PI));
+        Assert.True(rolledSteps > 0.99 && Math.Abs(rolledSteps - Math.Round(rolledSteps)) < 0.01, "steps " + rolledSteps);
 
         Vector3 spinArm = spinning.position - runner.position;
         EngineHost.RunSeconds(0.5f);
@@ -587,7 +609,8 @@ public class ComponentsTests : IDisposable
         EngineHost.Frame();
         Assert.Contains(picked.sharedMesh, library);
         Assert.Null(picked.GetComponent<PickRandomMesh>());
-        Near(V(0f, 0f, 40f), widened.sharedMesh.bounds.center);
+        // Mesh bounds are local: centred on the object's origin wherever it stands.
+        Near(Vector3.zero, widened.sharedMesh.bounds.center);
         Near(Vector3.one * 500f, widened.sharedMesh.bounds.size);
     }
 
@@ -633,8 +656,8 @@ public class ComponentsTests : IDisposable
         MeshRenderer renderer = score.renderer;
         EngineHost.Frame();
         EngineHost.RunSeconds(0.5f);
-        // Halfway the arc lifts it above both ends.
-        Assert.True(score.transform.position.y > 6f);
+        // Halfway the arc lifts it by about arcHeight (2) above the straight path, near y 4 there.
+        Assert.True(score.transform.position.y > 5.5f);
         Assert.False(splatter.activeSelf);
 
         EngineHost.RunSeconds(0.4f);

@@ -278,6 +278,12 @@ public class MenuTests
         Assert.Equal(1f, Bar(2).progress);
         Assert.Equal(0f, Bar(1).progress);
 
+        // On a bar of 0 to 100, a change of the slider puts it back at the progress.
+        Bar(0).progressBar.maxValue = 100f;
+        Bar(0).progressBar.value = 30f;
+        Bar(0).onSliderChange();
+        Assert.Equal(100f, Bar(0).progressBar.value);
+
         Press("QuestReward1");
         Assert.True(MainMenuScene.RewardPopup.gameObject.activeSelf);
         Assert.Equal("Quest_first_game", MainMenuScene.RewardPopup.splashIcon.sprite.name);

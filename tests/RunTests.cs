@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Characters.Base;
+using Damage;
 using ObjectPooling;
 using UnityEngine;
 using Xunit;
@@ -128,6 +131,21 @@ public class RunTests
         Assert.Equal(0, EngineHost.ExceptionCount);
     }
 
+    [Fact]
+    public void AStrictGroupsEmptyLastSlotEndsItsStageAndTheNextStageFollows()
+    {
+        Launch();
+        PatternGroup warmup = MainMenuScene.Content.GameLoops.worlds[0].gameStages[0].gameLoop.stages[0].variants[0];
+        warmup.strictOrder = true;
+        warmup.patterns[1].pattern = null;
+
+        Play();
+
+        // The obstacles stage comes after the warmup's one pattern.
+        Assert.True(TestApp.RunUntil(() => InPlayArea<CollisionDamager>().Count > 0, 4f));
+        Assert.Equal(0, EngineHost.ExceptionCount);
+    }
+
     // ------------------------------------------------------------------------ steering
 
     [Fact]
@@ -159,6 +177,42 @@ public class RunTests
         Assert.True(top > 5f, "top " + top);
         Assert.Equal(0f, Player.position.y, 2);
         Assert.True(MainMenuScene.Character.OnGround);
+    }
+
+    [Fact]
+    public void TheCharactersStepGrowsTowardAHeldMoveALetGoJumpIsCutAndMoveToKeepsItsHeight()
+    {
+        Launch();
+        Character3D character = MainMenuScene.Character;
+
+        // A move of 2 held: each physics step goes further than the one before.
+        List<float> steps = new List<float>();
+        float x = Player.position.x;
+        while (steps.Count < 4)
+        {
+            character.Move(new Vector3(2f, 0f, 0f));
+            EngineHost.Frame();
+            if (Player.position.x > x)
+            {
+                steps.Add(Player.position.x - x);
+            }
+            x = Player.position.x;
+        }
+        Assert.True(steps[3] > steps[0] + 0.1f, string.Join(", ", steps));
+
+        // Letting go of a jump on its way up takes 40 percent of its upward speed at once.
+        character.Jump();
+        Assert.True(TestApp.RunUntil(() => character.Velocity.y > 1f, 0.2f));
+        float speed = character.Velocity.y;
+        character.StopJump();
+        EngineHost.RunFrames(2);
+        Assert.True(character.Velocity.y < 0.7f * speed, character.Velocity.y + " after " + speed);
+
+        // MoveTo in the air goes sideways only: the character keeps rising.
+        float height = Player.position.y;
+        character.MoveTo(Player.position + new Vector3(1f, -5f, 0f));
+        EngineHost.RunFrames(2);
+        Assert.True(Player.position.y > height, Player.position.y + " below " + height);
     }
 
     // ------------------------------------------------------------------------ coins
@@ -198,6 +252,9 @@ public class RunTests
         HitAnObstacle();
         Assert.False(MainMenuScene.GameController.IsPlaying());
         Assert.False(MainMenuScene.Player.gameObject.activeSelf);
+        // The damage handlers see what hit the player.
+        FieldInfo source = typeof(BasicDamageable).GetField("lastDamageSource", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.NotNull(((GameObject)source.GetValue(MainMenuScene.PlayerController)).GetComponent<CollisionDamager>());
         EngineHost.RunSeconds(0.6f);
 
         int coins = MainMenuScene.GameController.CoinsGained;
@@ -248,6 +305,23 @@ public class RunTests
         Assert.StartsWith(MainMenuScene.Content.Watermelon.switchToAfterDamage.visuals.name, visuals.GetChild(0).name);
     }
 
+    [Fact]
+    public void ASkinWithoutAnExtraLifeTakesBackThePreviousSkinsExtraLife()
+    {
+        Launch();
+        PlayerPrefs.SetString("character_name", "Watermelon");
+        Reload();
+        MainMenuScene.Player.SetCharacterVisuals(MainMenuScene.Content.Sausage);
+        Play();
+
+        HitAnObstacle();
+
+        Assert.False(MainMenuScene.GameController.IsPlaying());
+        Transform visuals = MainMenuScene.Player.visualsContainer;
+        Assert.Equal(1, visuals.childCount);
+        Assert.StartsWith(MainMenuScene.Content.Sausage.visuals.name, visuals.GetChild(0).name);
+    }
+
     // ------------------------------------------------------------------------ win
 
     private static void TouchTheStar()
@@ -266,6 +340,8 @@ public class RunTests
 
         Assert.True(Shown(MainMenuScene.Win));
         Assert.False(Shown(MainMenuScene.GameOver));
+        // The star is gone, and its sound plays on.
+        Assert.Contains(EngineHost.Live<AudioSource>(), source => source.clip == MainMenuScene.Content.StarSound && source.isPlaying);
         Assert.Equal(1, PlayerPrefs.GetInt("LevelCompleted_0_0"));
         Assert.Equal(1, PlayerProgress.LoadFromDisk().GetLastOpenedStage(0));
 
@@ -352,6 +428,12 @@ public class RunTests
         Assert.NotEqual(worlds[0].floorMaterial.color, worlds[1].floorMaterial.color);
         Assert.Same(worlds[1].music, music.clip);
         Assert.True(music.isPlaying);
+
+        // With no product for its kind, a shelf is left bare but counts as filled.
+        MainMenuScene.ShelfFiller.library = new ShelfFiller.Entry[0];
+        GameObject bare = Object.Instantiate(worlds[1].shelves[0].prefab);
+        MainMenuScene.ShelfFiller.FillShelf(bare, worlds[1].shelves[0].shelfType);
+        Assert.True(bare.CompareTag("FilledShelf"));
     }
 
     // ------------------------------------------------------------------------ music and sounds

@@ -245,10 +245,15 @@ public class ServicesTests : IDisposable
         Launch(() =>
         {
             Progress(150, 20, 10, "Sausage", "Tomato").SaveToDisk();
-            SaveToCloud(Progress(100, 500, 1000, "Sausage", "Watermelon", "Pineapple"));
+            PlayerProgress richer = Progress(100, 500, 1000, "Sausage", "Watermelon", "Pineapple");
+            richer.SetLastOpenedStage(0, 2);
+            richer.SetStageCompleted("Fruit Stand");
+            SaveToCloud(richer);
         });
 
         Assert.Equal("100", Shown("TotalCoins"));
+        Assert.Equal(2, MainMenuScene.Progress.playerProgress.GetLastOpenedStage(0));
+        Assert.True(MainMenuScene.Progress.playerProgress.IsStageCompleted("Fruit Stand"));
         Assert.Equal("BEST: 500", Shown("BestScore"));
         Assert.Equal(new[] { "Sausage", "Tomato", "Watermelon", "Pineapple" }, MainMenuScene.Progress.playerProgress.characters);
 

@@ -43,7 +43,7 @@ namespace Damage
                 }
             }
         }
-        public GameObject LastDamageSource { get; set; }
+        public GameObject LastDamageSource { get => lastDamageSource; set => lastDamageSource = value; }
 
         public void SetDamageSource(GameObject damageSource)
         {

@@ -142,10 +142,11 @@ namespace ObjectPooling
         {
             string name = o.gameObject.name;
 
-            if (!spawnPools.ContainsKey(name))
+            if (!spawnPools.ContainsKey(name) || lazySpawnPoolCreation)
             {
-                // Without lazy creation, an unknown name returns null. A known name whose prefab
-                // differs still reaches the error below.
+                // Without lazy creation, an unknown name returns null, and a known name whose
+                // prefab differs reaches the error below. Lazy creation adds a pool for any prefab
+                // that has none yet.
                 if (lazySpawnPoolCreation)
                 {
                     AddPooledObject(o);

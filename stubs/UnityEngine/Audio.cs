@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's audio types (Unity can't run here; no sound is made): blank AudioClips with a
 // length, an AudioSource that plays for its clip's length scaled by |pitch| (loop keeps it playing) on the
-// game clock, and AudioListener.pause, which holds every source's playback position while it is set.
+// game clock (PlayClipAtPoint plays on a temporary object), and AudioListener.pause, which holds every
+// source's playback position while it is set.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -136,6 +137,18 @@ namespace UnityEngine
         public void Stop()
         {
             playing = false;
+        }
+
+        // Plays the clip from a new object at position, which is destroyed once the clip has played.
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+        {
+            GameObject go = new GameObject("One shot audio");
+            go.transform.position = position;
+            AudioSource source = go.AddComponent<AudioSource>();
+            source.clip = clip;
+            source.volume = volume;
+            source.Play();
+            Object.Destroy(go, clip.length);
         }
 
         private float Position()

@@ -111,7 +111,7 @@ namespace Characters.Base
 
             // moveAmountMax grows toward the request by moveAmountLag each step and is never below
             // moveAmountMin.
-            moveAmountMax = Mathf.Lerp(moveAmountMin, Mathf.Max(moveAmountMin, Mathf.Abs(moveVector.x)), moveAmountLag);
+            moveAmountMax = Mathf.Lerp(moveAmountMax, Mathf.Max(moveAmountMin, Mathf.Abs(moveVector.x)), moveAmountLag);
             moveVector.x = Mathf.Sign(moveVector.x) * Mathf.Min(moveAmountMax, Mathf.Abs(moveVector.x));
 
             float moveAmount = moveVector.magnitude;
@@ -206,11 +206,11 @@ namespace Characters.Base
         }
 
         /// <summary>
-        /// Only x and z of the target are used, so the move aims at ground level.
+        /// Only x and z of the target are used, so the character keeps its height.
         /// </summary>
         public void MoveTo(Vector3 pos)
         {
-            this.moveVector = new Vector3(pos.x, 0.0f, pos.z) - Body.position;
+            this.moveVector = new Vector3(pos.x, Body.position.y, pos.z) - Body.position;
         }
 
         public void Jump()
@@ -221,6 +221,7 @@ namespace Characters.Base
         public void StopJump()
         {
             jumpInput = false;
+            fallInput = true;
         }
 
         public void Crouch()
