@@ -16,7 +16,7 @@ public class QuestProgressController : MonoBehaviour
 	public string text { get{return getText();} set { setText(value);} }
 	public float progress { get{return getProgress();} set { setProgress(value);} }
 	public void onSliderChange(){
-        progressBar.value=progressBar.minValue + (progressBar.maxValue - progressBar.minValue)*currentProgress;
+        setProgress(currentProgress);
     }
 	private string getText()
 	{
