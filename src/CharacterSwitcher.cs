@@ -47,7 +47,7 @@ public class CharacterSwitcher : MonoBehaviour
         var visualsObject = Instantiate<GameObject>(characterInfo.visuals, visualsContainer);
 
         // ======= Animator controlling =======
-        var visualAnimatorController = visualsObject.AddComponent(typeof(Characters.AnimatorControllers.Character3DAnimatorController)) as Characters.AnimatorControllers.Character3DAnimatorController;
+        var visualAnimatorController = visualsObject.AddComponent<Characters.AnimatorControllers.Character3DAnimatorController>();
         visualAnimatorController.animator = visualsObject.GetComponent<Animator>();
         visualAnimatorController.character = character3D;
         visualAnimatorController.animSpeedMultiplier_Walk = characterInfo.animSpeedMultiplier_Walk;

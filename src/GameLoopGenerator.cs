@@ -406,7 +406,7 @@ public class GameLoopGenerator : MonoBehaviour
 
         if (checkCollisions)
         {
-            Collider collider = spawnedObject.GetComponentInChildren(typeof(Collider)) as Collider;
+            Collider collider = spawnedObject.GetComponentInChildren<Collider>();
             Bounds bounds = collider.bounds;
             int layer = spawnedObject.gameObject.layer;
             // The spawned object is moved to the no-collide layer for the overlap test so it

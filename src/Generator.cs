@@ -325,7 +325,7 @@ public class Generator : MonoBehaviour
 		if (checkCollisions)
 		{
 			// Assumes the pooled object has a Collider somewhere in its children.
-			Collider spawnedObjectCollider = (Collider)spawnedObject.GetComponentInChildren(typeof(Collider));
+			Collider spawnedObjectCollider = spawnedObject.GetComponentInChildren<Collider>();
 			Bounds spawnedObjectBounds = spawnedObjectCollider.bounds;
 			int spawnedObjectLayer = spawnedObject.gameObject.layer;
 			// The object is moved out of the mask for the overlap test so it does not detect

@@ -182,7 +182,7 @@ public class ProgressiveGenerator : MonoBehaviour
 		PooledObject spawnedObject = SpawnPoolsController.Instance.SpawnPooledObject(pattern.GetPrefab(creationData.prefabId), spawnPosition, spawnRotation);
 		if (checkCollisions)
 		{
-			Collider spawnedObjectCollider = (Collider)spawnedObject.GetComponentInChildren(typeof(Collider));
+			Collider spawnedObjectCollider = spawnedObject.GetComponentInChildren<Collider>();
 			Bounds spawnedObjectBounds = spawnedObjectCollider.bounds;
 			int spawnedObjectLayer = spawnedObject.gameObject.layer;
 			spawnedObject.gameObject.layer = noCollideLayer;

@@ -26,7 +26,7 @@ public class Star : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        Characters.Controllers.PlayerController player = other.GetComponent(typeof(Characters.Controllers.PlayerController)) as Characters.Controllers.PlayerController;
+        Characters.Controllers.PlayerController player = other.GetComponent<Characters.Controllers.PlayerController>();
 
         if(player != null)
         {

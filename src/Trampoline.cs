@@ -25,7 +25,7 @@ public class Trampoline : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        Characters.Controllers.PlayerController player = other.GetComponent(typeof(Characters.Controllers.PlayerController)) as Characters.Controllers.PlayerController;
+        Characters.Controllers.PlayerController player = other.GetComponent<Characters.Controllers.PlayerController>();
 
         if(player != null)
         {

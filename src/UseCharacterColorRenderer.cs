@@ -16,7 +16,7 @@ public class UseCharacterColorRenderer : MonoBehaviour
 
     void Start()
     {
-        Renderer renderer = GetComponent(typeof(Renderer)) as Renderer;
+        Renderer renderer = GetComponent<Renderer>();
         Color color =
             GameControllerSingletone.Instance.GetCharacterInfo(GameControllerSingletone.Instance.GetSelectedCharacterName())
                 .characterColors[characterColorId];

@@ -37,9 +37,9 @@ namespace UnityEngine
             return m_GameObject.GetComponent(type);
         }
 
-        public Component GetComponentInChildren(Type type)
+        public T GetComponentInChildren<T>()
         {
-            return m_GameObject.FindInChildren(type);
+            return m_GameObject.GetComponentInChildren<T>();
         }
 
         public Component[] GetComponentsInChildren(Type type)
