@@ -101,8 +101,8 @@ public class PlayerProgress
 
     public byte[] ToBytes()
     {
-        string progressProtobufString = JsonUtility.ToJson(this);
-        return System.Text.Encoding.Default.GetBytes(progressProtobufString);
+        string progressJsonString = JsonUtility.ToJson(this);
+        return System.Text.Encoding.Default.GetBytes(progressJsonString);
     }
 
     public override string ToString()
