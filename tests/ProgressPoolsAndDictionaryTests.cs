@@ -4,11 +4,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The jobs the build makes runnable: saved progress, pooling and the serializable dictionaries.
+/// Saved progress, pooling and the serializable dictionaries.
 /// </summary>
-public class BuildJobsTests
+public class ProgressPoolsAndDictionaryTests
 {
-    public BuildJobsTests()
+    public ProgressPoolsAndDictionaryTests()
     {
         EngineHost.Reset();
     }

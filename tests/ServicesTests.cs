@@ -13,8 +13,8 @@ using Xunit;
 
 /// <summary>
 /// The services as the MainMenu scene wires them: saved progress and its reset, cloud save, the sign-in
-/// message, leaderboard and achievements, the Facebook share, the REST record and analytics. Web jobs
-/// talk to a server on 127.0.0.1 started by the test.
+/// message, leaderboard and achievements, the Facebook share, the REST record and analytics. Web requests
+/// go to a server on 127.0.0.1 started by the test.
 /// </summary>
 public class ServicesTests : IDisposable
 {
